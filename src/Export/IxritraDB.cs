@@ -1180,9 +1180,9 @@ namespace Ixritra.Segy.GX.Export
                     MaskChannelName = "";
                     GSYS.GtString("SEGY_USER_CONFIG", "INDEX_GDB_MASK_CHANNEL_STRING", ref MaskChannelName);
                     CrossLineWindowingSkip = 1;
-                    if (GSYS.iGetInt("SEGY_USER_CONFIG", "SEGY_3D_WINDOWING_ENABLED_INT") == 1)
+                    if (GSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == 1)
                     {
-                        CrossLineWindowingSkip = GSYS.iGetInt("SEGY_USER_CONFIG", "SEGY_CROSSLINE_WINDOW_SKIP_INT");
+                        CrossLineWindowingSkip = GSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_CROSSLINE_WINDOW_SKIP_INT");
                         if (CrossLineWindowingSkip <= 0)
                         {
                             CrossLineWindowingSkip = 1;
@@ -1195,7 +1195,7 @@ namespace Ixritra.Segy.GX.Export
 
                     exportHelp.ApplyInlineWindowing(ref Lines);
 
-                    MaxCols = exportHelp.GetMaxColumnIndex(CDBObj, Lines, CrossLineWindowingSkip, out startIndexCrossline, out endIndexCrossline);
+                    MaxCols = exportHelp.GetMaxColumnIndex(CDBObj, Lines, CrossLineWindowingSkip, ref startIndexCrossline, ref endIndexCrossline);
 
                     CDBObj.Dispose();
                     CDBObj = null;
@@ -1495,8 +1495,10 @@ namespace Ixritra.Segy.GX.Export
 
                 // The crossline count is rounded up for the skip. For example, 10 crosslines with
                 // a skip of 3 give 10 / 3 + 1 = 4 slots.
-                int extraLine = (CrossLines % CrossLineWindowingSkip) > 0 ? 1 : 0;
-                int sizeSparcedArray = extraLine + (int)CrossLines / CrossLineWindowingSkip;
+                // Only the crosslines inside the window are read, so only they get slots.
+                int windowedCrossLines = Math.Max(0, Math.Min(endIndexCrossline, CrossLines) - startIndexCrossline);
+                int extraLine = (windowedCrossLines % CrossLineWindowingSkip) > 0 ? 1 : 0;
+                int sizeSparcedArray = extraLine + windowedCrossLines / CrossLineWindowingSkip;
 
                 // The per-line VVs are rebuilt for each inline because the sparse trace count can
                 // differ between lines.

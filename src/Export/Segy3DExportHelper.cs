@@ -7,15 +7,12 @@
  */
 namespace Ixritra.Segy.GX.Export
 {
-    using Ixritra.Segy.UI.Windows.Forms;
     using GeoEngine.Core.GXNet;
     using System;
     using System.Collections.Generic;
     using System.IO;
     using Ixritra.Segy.Core;
-    using Ixritra.Segy.Navigation.InlineCrossline;
     using Ixritra.Segy.Utilities;
-    using Ixritra.Segy.Headers;
     using Ixritra.Desktop.GXNet;
 
     class Segy3DExportHelper

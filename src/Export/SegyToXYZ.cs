@@ -15,7 +15,6 @@ namespace Ixritra.Segy.GX.Export
     using Ixritra.GX.Controls;
     using Ixritra.Segy.Core;
     using Ixritra.Segy.Utilities;
-    using Ixritra.Segy.Common;
     using System.IO;
     using Ixritra.Segy.Navigation.CoordinateSystems;
     using Segy.Navigation;
@@ -161,7 +160,7 @@ namespace Ixritra.Segy.GX.Export
 
                 // The low four bits of DataTypeSize give the bytes per sample; with 4-byte samples
                 // and 1000 samples a trace body is 4000 bytes.
-                int dataSize = (SegyReader.BinaryHeader.DataTypeSize & 0x0F);
+                int dataSize = ((int)SegyReader.BinaryHeader.DataTypeSize & 0x0F);
                 int dataBlockSize = dataSize * SegyReader.Traces.Samples.Count;
 
 
@@ -195,7 +194,7 @@ namespace Ixritra.Segy.GX.Export
                         {
                             throw new Ixritra.Segy.Core.Exceptions.InvalidFileException("File too short.");
                         }
-                        var currentTraceHeader = TraceHeader.CreateFromTraceHeaderBytes(SegyReader, trace_header, SegyReader.isBigEndian);
+                        var currentTraceHeader = TraceHeader.CreateFromTraceHeaderBytes(SegyReader.Traces, trace_header, SegyReader.isBigEndian);
 
 
                         //read trace data
