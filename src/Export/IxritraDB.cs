@@ -1403,6 +1403,8 @@ namespace Ixritra.Segy.GX.Export
             backgroundWorker.RunWorkerAsync();
 
             backgroundWorkerForm.ShowDialog();
+            // Cancel closes the window at once, before the worker reaches its own check.
+            UserCancledProcess |= backgroundWorker.CancellationPending;
         }
 
         public void ReadInlineTraces(string LineSymbol)
