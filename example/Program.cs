@@ -99,7 +99,7 @@ namespace Ixritra.Segy.GX.Example
         {
             if (index >= args.Length)
             {
-                throw new ArgumentException(args[index - 1] + " needs a number.");
+                throw new ArgumentException("--traces and --samples need START END STEP.");
             }
             return int.Parse(args[index], CultureInfo.InvariantCulture);
         }

@@ -172,19 +172,18 @@ namespace Ixritra.Segy.GX.Export
             {
                 for (int i = 1; i <= GDBLinesRequried; ++i)
                 {
-                    // left is how many traces remain after line i. When it falls below
-                    // tracesPerLine, the last line's vectors are rebuilt to that smaller length so
-                    // the array sizes match the trace count.
+                    // left is how many traces remain after line i. The last line takes them too,
+                    // so its vectors are rebuilt to that larger length to match the trace count.
                     int left = NTraces - i * tracesPerLine;//if tracesPerLine is not perfectly divisible by NTraces
                     if (left < 0)//all traces exported
                     {
                         break;
                     }
-                    else if (left != 0 && left < tracesPerLine)//last line to be created
+                    else if (left != 0 && i == GDBLinesRequried)//last line to be created
                     {
                         DeleteVVsAndVA();
-                        CreateVVs(left);
-                        tracesPerLine = left;
+                        CreateVVs(tracesPerLine + left);
+                        tracesPerLine += left;
                     }
                     backgroundWorkerForm.labelMainTask.Text = "2D SEG-Y to GDB Export";
                     backgroundWorkerForm.progressBarMainTask.Value = i;

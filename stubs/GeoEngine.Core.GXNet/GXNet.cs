@@ -211,59 +211,49 @@ namespace GeoEngine.Core.GXNet
     }
 
     /// <summary>
-    /// Live view of a VV's values as floats.
+    /// Live view of a VV's values as T.
     /// </summary>
-    public class FloatVector
+    public abstract class TypedVector<T>
     {
         private readonly CVV vv;
+        private readonly Func<double, T> read;
+        private readonly Func<T, double> write;
 
+        internal TypedVector(CVV vv, Func<double, T> read, Func<T, double> write)
+        {
+            this.vv = vv;
+            this.read = read;
+            this.write = write;
+        }
+
+        public T this[int index]
+        {
+            get { return read(vv.data[index]); }
+            set { vv.data[index] = write(value); }
+        }
+    }
+
+    public class FloatVector : TypedVector<float>
+    {
         internal FloatVector(CVV vv)
+            : base(vv, v => (float)v, v => v)
         {
-            this.vv = vv;
-        }
-
-        public float this[int index]
-        {
-            get { return (float)vv.data[index]; }
-            set { vv.data[index] = value; }
         }
     }
 
-    /// <summary>
-    /// Live view of a VV's values as ints.
-    /// </summary>
-    public class IntVector
+    public class IntVector : TypedVector<int>
     {
-        private readonly CVV vv;
-
         internal IntVector(CVV vv)
+            : base(vv, v => (int)v, v => v)
         {
-            this.vv = vv;
-        }
-
-        public int this[int index]
-        {
-            get { return (int)vv.data[index]; }
-            set { vv.data[index] = value; }
         }
     }
 
-    /// <summary>
-    /// Live view of a VV's values as doubles.
-    /// </summary>
-    public class DoubleVector
+    public class DoubleVector : TypedVector<double>
     {
-        private readonly CVV vv;
-
         internal DoubleVector(CVV vv)
+            : base(vv, v => v, v => v)
         {
-            this.vv = vv;
-        }
-
-        public double this[int index]
-        {
-            get { return vv.data[index]; }
-            set { vv.data[index] = value; }
         }
     }
 

@@ -45,8 +45,9 @@ namespace Ixritra.Segy.Core
             }
 
             BinaryHeader = new BinaryHeader(BinaryHeader.FormatCodes[ReadInt16(headers, 3224, isBigEndian)]);
-            int sampleCount = ReadInt16(headers, 3220, isBigEndian);
-            if (sampleCount <= 0)
+            // Samples per trace and the interval are unsigned.
+            int sampleCount = ReadInt16(headers, 3220, isBigEndian) & 0xFFFF;
+            if (sampleCount == 0)
             {
                 throw new InvalidFileException("The binary header gives no samples per trace.");
             }
@@ -57,7 +58,7 @@ namespace Ixritra.Segy.Core
             FirstTraceBytePosition = TextHeaderLength + BinaryHeaderLength + (extendedHeaders > 0 ? extendedHeaders * TextHeaderLength : 0);
 
             // The interval is stored in microseconds and kept in milliseconds.
-            Samples samples = new Samples(sampleCount, ReadInt16(headers, 3216, isBigEndian) / 1000.0);
+            Samples samples = new Samples(sampleCount, (ReadInt16(headers, 3216, isBigEndian) & 0xFFFF) / 1000.0);
             long traceLength = TraceHeader.TotalByteLength + (long)sampleCount * ((int)BinaryHeader.DataTypeSize & 0x0F);
             Traces = new Traces((int)((fileLength - FirstTraceBytePosition) / traceLength), samples);
             Projection = new Projection(string.Empty);
