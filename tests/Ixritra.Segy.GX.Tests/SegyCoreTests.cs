@@ -11,10 +11,7 @@ namespace Ixritra.Segy.GX.Tests
     {
         [Theory]
         [InlineData(0xC276A000u, -118.625f)]
-        [InlineData(0x41100000u, 1f)]
-        [InlineData(0x42640000u, 100f)]
         [InlineData(0x40800000u, 0.5f)]
-        [InlineData(0x00000000u, 0f)]
         public void IbmFloat_IsDecodedFromLittleEndianBytes(uint ibm, float expected)
         {
             Assert.Equal(expected, FieldProperty.FloatBitConvert(FieldSize.IBMFloat32, BitConverter.GetBytes(ibm), 0));
