@@ -447,7 +447,7 @@ namespace GeoEngine.Core.GXNet
                 text.AppendFormat("DATA {0} {1} {2}", symbols[(int)(entry.Key >> 32) - 1].Name, chan.Name, entry.Value.Length / chan.Width).AppendLine();
                 for (int row = 0; row < entry.Value.Length; row += chan.Width)
                 {
-                    text.AppendLine(string.Join(" ", entry.Value.Skip(row).Take(chan.Width).Select(v => Format(chan.DataType, v))));
+                    text.AppendLine(string.Join(" ", Enumerable.Range(row, chan.Width).Select(k => Format(chan.DataType, entry.Value[k]))));
                 }
             }
             File.WriteAllText(fileName, text.ToString());

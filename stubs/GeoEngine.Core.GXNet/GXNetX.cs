@@ -295,12 +295,20 @@ namespace GeoEngine.Core.GXNetX
             }
             for (int i = 0; i < vv.data.Length && z + i < nZ; i++)
             {
-                values[(x * nY + y) * nZ + z + i] = (float)vv.data[i];
+                values[Index(x, y, z + i)] = (float)vv.data[i];
             }
         }
 
         public void Dispose()
         {
+        }
+
+        /// <summary>
+        /// Where cell (x, y, z) lies in values: z runs fastest, then y.
+        /// </summary>
+        internal int Index(int x, int y, int z)
+        {
+            return (x * nY + y) * nZ + z;
         }
     }
 
@@ -327,7 +335,7 @@ namespace GeoEngine.Core.GXNetX
                     text.Append(x).Append(' ').Append(y);
                     for (int z = 0; z < pg.nZ; z++)
                     {
-                        text.Append(' ').Append(pg.values[(x * pg.nY + y) * pg.nZ + z].ToString("R", CultureInfo.InvariantCulture));
+                        text.Append(' ').Append(pg.values[pg.Index(x, y, z)].ToString("R", CultureInfo.InvariantCulture));
                     }
                     text.Append('\n');
                 }

@@ -38,13 +38,15 @@ namespace Ixritra.Segy.Core
 
             // SEG-Y files are big-endian, but some writers use little-endian: the format code at
             // bytes 3225-3226 is only a known code when read in the file's own byte order.
-            isBigEndian = BinaryHeader.FormatCodes.ContainsKey(ReadInt16(headers, 3224, true));
-            if (!isBigEndian && !BinaryHeader.FormatCodes.ContainsKey(ReadInt16(headers, 3224, false)))
+            int bigEndianCode = ReadInt16(headers, 3224, true);
+            isBigEndian = BinaryHeader.FormatCodes.ContainsKey(bigEndianCode);
+            int formatCode = isBigEndian ? bigEndianCode : ReadInt16(headers, 3224, false);
+            if (!BinaryHeader.FormatCodes.ContainsKey(formatCode))
             {
-                throw new InvalidFileException("Unsupported SEG-Y sample format code " + ReadInt16(headers, 3224, true) + ".");
+                throw new InvalidFileException("Unsupported SEG-Y sample format code " + bigEndianCode + ".");
             }
 
-            BinaryHeader = new BinaryHeader(BinaryHeader.FormatCodes[ReadInt16(headers, 3224, isBigEndian)]);
+            BinaryHeader = new BinaryHeader(BinaryHeader.FormatCodes[formatCode]);
             // Samples per trace and the interval are unsigned.
             int sampleCount = ReadInt16(headers, 3220, isBigEndian) & 0xFFFF;
             if (sampleCount == 0)
