@@ -213,7 +213,7 @@ namespace Ixritra.Segy.GX.Export
                         }
 
                         //write xyz
-                        int time = 0;
+                        int time = SegyReader.Traces.Samples.WindowingStart;
                         // Steps by byte offset: sample window 0 to 9 with decimation 2 and 4-byte
                         // samples reads offsets 0, 8, 16, 24 and 32, that is samples 0, 2, 4, 6
                         // and 8.
@@ -262,7 +262,7 @@ namespace Ixritra.Segy.GX.Export
                             // Fields are separated by commas and formatted with the current
                             // culture.
                             sw.WriteLine("{0},{1},{2},{3}", location.X, location.Y, time * SegyReader.Traces.Samples.Interval, value);
-                            time++;
+                            time += SegyReader.Traces.Samples.DecimationFactor;
                         }
 
                         // Progress is updated once per trace; a stop request ends the loop and

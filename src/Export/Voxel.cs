@@ -339,8 +339,8 @@ namespace Ixritra.Segy.GX.Export
                         rotation -= 90;
                     }
 
-                    // compute zmax origin.
-                    double zmaxorigin = -1.0 * SegyReader.Traces.Samples.WindowingEnd * (SegyReader.Traces.Samples.Interval / SegyReader.Traces.Samples.DecimationFactor);
+                    // compute zmax origin from the last sample that the decimation reaches.
+                    double zmaxorigin = -1.0 * (SegyReader.Traces.Samples.WindowingStart + (windowedSamplesPerTrace - 1) * SegyReader.Traces.Samples.DecimationFactor) * SegyReader.Traces.Samples.Interval;
 
                     string voxel_file = "";
                     string strWKT = "";
@@ -355,7 +355,7 @@ namespace Ixritra.Segy.GX.Export
 
                     META meta = META.Create(this.m_gxnet);
 
-                    VOX vox = VOX.GeneratePG(this.m_gxnet, voxel_file, this.segyPG3D, 0.0, 0.0, zmaxorigin, inline_interval, crossline_interval, SegyReader.Traces.Samples.Interval, ipj, meta);
+                    VOX vox = VOX.GeneratePG(this.m_gxnet, voxel_file, this.segyPG3D, 0.0, 0.0, zmaxorigin, inline_interval, crossline_interval, SegyReader.Traces.Samples.Interval * SegyReader.Traces.Samples.DecimationFactor, ipj, meta);
 
                     vox.Dispose();
                     ipj.Dispose();
@@ -602,10 +602,10 @@ namespace Ixritra.Segy.GX.Export
 
                                 // copy to float vector and perform windowing at the sample level
                                 int bufferIndex = this.SegyReader.Traces.Samples.WindowingStart * fourBypeInfo;
-                                // The vector is filled from its last slot backwards, so the sample
-                                // at WindowingEnd lands at index 0 and the trace is stored in
-                                // reverse order. This matches the negative z origin taken from
-                                // WindowingEnd in Execute.
+                                // The vector is filled from its last slot backwards, so the last
+                                // sample the decimation reaches lands at index 0 and the trace is
+                                // stored in reverse order. This matches the negative z origin
+                                // taken from that sample in Execute.
                                 int i = this.windowedSamplesPerTrace - 1;
                                 while (bufferIndex <= this.SegyReader.Traces.Samples.WindowingEnd * fourBypeInfo)
                                 {

@@ -33,7 +33,7 @@ namespace Ixritra.Segy.GX.Tests
             {
                 for (int step = 0; step < 3; step++)
                 {
-                    expected.Add(string.Format("{0},{1},{2},{3}", TestData.RecX(trace) * 0.01, TestData.RecY(trace) * 0.01, step * 2.0, TestData.Sample(trace, 1 + 2 * step)));
+                    expected.Add(string.Format("{0},{1},{2},{3}", TestData.RecX(trace) * 0.01, TestData.RecY(trace) * 0.01, (1 + 2 * step) * 2.0, TestData.Sample(trace, 1 + 2 * step)));
                 }
             }
             Assert.Equal(expected, File.ReadAllLines(xyz));

@@ -26,15 +26,15 @@ namespace Ixritra.Segy.GX.Tests
         [Fact]
         public void Run_WritesEachTraceReversedInZ_WithTheSettingsGeometry()
         {
-            var voxel = Export("--samples", "1", "4", "1");
+            var voxel = Export("--samples", "1", "4", "2");
 
-            Assert.Equal("3 4 4", voxel.Item1["SIZE"]);
-            Assert.Equal("0 0 -8", voxel.Item1["ORIGIN"]);
-            Assert.Equal("25 12.5 2", voxel.Item1["CELL"]);
+            Assert.Equal("3 4 2", voxel.Item1["SIZE"]);
+            Assert.Equal("0 0 -6", voxel.Item1["ORIGIN"]);
+            Assert.Equal("25 12.5 4", voxel.Item1["CELL"]);
             Assert.EndsWith("VIEW3D 100 200 0 0 0 30 1 1 1", voxel.Item1["PROJECTION"]);
-            Assert.Equal(new[] { 4, 3, 2, 1 }.Select(s => TestData.Sample(6, s)), voxel.Item2["1 1"]);
-            Assert.Equal(new[] { 4, 3, 2, 1 }.Select(s => TestData.Sample(12, s)), voxel.Item2["2 3"]);
-            Assert.Equal(Enumerable.Repeat(-1e32f, 4), voxel.Item2["1 2"]);
+            Assert.Equal(new[] { 3, 1 }.Select(s => TestData.Sample(6, s)), voxel.Item2["1 1"]);
+            Assert.Equal(new[] { 3, 1 }.Select(s => TestData.Sample(12, s)), voxel.Item2["2 3"]);
+            Assert.Equal(Enumerable.Repeat(-1e32f, 2), voxel.Item2["1 2"]);
         }
 
         [Fact]
@@ -58,6 +58,7 @@ namespace Ixritra.Segy.GX.Tests
             var voxel = Export();
 
             Assert.Equal("2 2 5", voxel.Item1["SIZE"]);
+            Assert.Equal("0 0 -8", voxel.Item1["ORIGIN"]);
             Assert.Equal("50 25 2", voxel.Item1["CELL"]);
             Assert.Equal(new[] { 4, 3, 2, 1, 0 }.Select(s => TestData.Sample(12, s)), voxel.Item2["1 1"]);
         }
