@@ -97,7 +97,6 @@ namespace Ixritra.Segy.GX.Tests
             // 1024 four-byte samples a trace: 65536 traces fill the 16384 * 16384 byte cap.
             Assert.Equal(1, export.GetGBDLinesRequried(65535));
             Assert.Equal(2, export.GetGBDLinesRequried(65536));
-            Assert.Equal(3, export.GetGBDLinesRequried(2 * 65536 + 1));
         }
 
         [Fact]

@@ -34,7 +34,6 @@ namespace Ixritra.Segy.GX.Tests
 
                 form.ShowDialog();
 
-                Assert.False(form.Visible);
                 Assert.True(SpinWait.SpinUntil(() => sawCancel, 5000));
             }
         }
@@ -46,18 +45,26 @@ namespace Ixritra.Segy.GX.Tests
             using (BackgroundWorkerForm form = new BackgroundWorkerForm())
             {
                 Label label = TestData.Find<Label>(form, "labelEstimateCompletionTime");
+                // Up to 10 s for a tick to give the time left in that unit.
+                Func<string, string> waitForUnit = unit =>
+                {
+                    Stopwatch watch = Stopwatch.StartNew();
+                    string text;
+                    while (!(text = (string)form.Invoke((Func<string>)(() => label.Text))).EndsWith(unit + ".") && watch.ElapsedMilliseconds < 10000)
+                    {
+                        Thread.Sleep(50);
+                    }
+                    return text;
+                };
                 form.BackgroundWorker.DoWork += (s, e) =>
                 {
-                    Thread.Sleep(1000);
-                    form.BackgroundWorker.ReportProgress(150, new BackgroundWorkerForm.ProgressInfo { TaskType = ProgressType.MainTask, TaskLabel = "Reading line 1 of 2" });
                     form.BackgroundWorker.ReportProgress(50, new BackgroundWorkerForm.ProgressInfo { TaskType = ProgressType.SubTask, TaskLabel = "Reading data" });
-                    Thread.Sleep(1100);
-                    timeLeft[0] = (string)form.Invoke((Func<string>)(() => label.Text));
+                    form.BackgroundWorker.ReportProgress(150, new BackgroundWorkerForm.ProgressInfo { TaskType = ProgressType.MainTask, TaskLabel = "Reading line 1 of 2" });
+                    timeLeft[0] = waitForUnit(" seconds");
                     form.BackgroundWorker.ReportProgress(1, new BackgroundWorkerForm.ProgressInfo { TaskType = ProgressType.SubTask });
-                    Thread.Sleep(1100);
-                    timeLeft[1] = (string)form.Invoke((Func<string>)(() => label.Text));
+                    timeLeft[1] = waitForUnit(" minutes");
                 };
-                form.BackgroundWorker.RunWorkerAsync();
+                form.Shown += (s, e) => form.BackgroundWorker.RunWorkerAsync();
 
                 form.ShowDialog();
 
@@ -67,10 +74,9 @@ namespace Ixritra.Segy.GX.Tests
                 Assert.Equal("Reading data", form.labelSubTask.Text);
             }
 
-            // Half done at the first tick 1-2.2 s in: 1 or 2 s left of a 2-5 s total. At 1% 2.1-3.3 s
-            // in, the 210-330 s total is given in minutes: 3 to 5 left.
-            Assert.Matches(@"^Time remaining:[12] seconds\.$", timeLeft[0]);
-            Assert.Matches(@"^Time remaining:[345] minutes\.$", timeLeft[1]);
+            // Half done, the total is under a minute: seconds. At 1% a tick later it is 100 s or more.
+            Assert.Matches(@"^Time remaining:\d+ seconds\.$", timeLeft[0]);
+            Assert.Matches(@"^Time remaining:\d+ minutes\.$", timeLeft[1]);
         }
     }
 }

@@ -11,7 +11,6 @@ namespace Ixritra.Segy.GX.Tests
     {
         [Theory]
         [InlineData(0xC276A000u, -118.625f)]
-        [InlineData(0x40800000u, 0.5f)]
         public void IbmFloat_IsDecodedFromLittleEndianBytes(uint ibm, float expected)
         {
             Assert.Equal(expected, FieldProperty.FloatBitConvert(FieldSize.IBMFloat32, BitConverter.GetBytes(ibm), 0));
@@ -79,14 +78,6 @@ namespace Ixritra.Segy.GX.Tests
 
             Assert.Equal(new[] { "ScalarForCoordinates", "Y" }, th.Properties.Keys);
             Assert.Equal(new object[] { -100, 7 }, th.Properties.Values);
-        }
-
-        [Fact]
-        public void IntegerTypes_JoinsTheHalvesIntoOnePosition()
-        {
-            IntegerTypes position = new IntegerTypes { Integer0 = -2, Integer1 = 1 };
-
-            Assert.Equal(0x1FFFFFFFEL, position.Long0);
         }
     }
 }

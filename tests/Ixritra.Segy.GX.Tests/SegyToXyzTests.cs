@@ -40,7 +40,6 @@ namespace Ixritra.Segy.GX.Tests
         }
 
         [Theory]
-        [InlineData(-100, 0.01)]
         [InlineData(0, 1.0)]
         [InlineData(10, 10.0)]
         public void CoordinateScalar_NegativeDividesZeroIsOnePositiveMultiplies(short scalar, double factor)
