@@ -45,6 +45,12 @@ namespace Ixritra.Segy.GX
             }
         }
 
+        /// <summary>
+        /// The exception that the work ended with, or null. The window closes on it too, and the
+        /// caller passes it on.
+        /// </summary>
+        public Exception Error { get; private set; }
+
         private void BackgroundWorkerForm_Load(object sender, EventArgs e)
         {
             // Modal is true only under ShowDialog, so minimising to run in the background is
@@ -110,16 +116,15 @@ namespace Ixritra.Segy.GX
 
         private void OnWorkCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            // Result throws when the work was cancelled or failed, so only a normal finish reads it.
             if (e.Cancelled)
             {
-                System.Diagnostics.Trace.WriteLine("Cancled - " + e.Result);
+                System.Diagnostics.Trace.WriteLine("Cancled");
             }
             else if (e.Error != null)
             {
                 System.Diagnostics.Trace.WriteLine("Worker exception: " + e.Error.ToString());
-                // On a worker exception the form is left open; only a normal or cancelled finish
-                // closes it.
-                return;
+                Error = e.Error;
             }
             else
             {
@@ -158,13 +163,14 @@ namespace Ixritra.Segy.GX
                     // ceil(100*30/25) = 120 s total and 90 s remaining.
                     double estimated_completion_time = (Math.Ceiling(100 * processed_time.TotalSeconds / progress));
 
-                    // The unit is chosen from the estimated total, not from what remains. With 120
-                    // s total and 30 s elapsed, the label reads (120-30)/60 = 1 minute.
-                    if (estimated_completion_time < 60)
+                    // The unit is chosen from what remains. With 120 s total and 30 s elapsed, 90 s
+                    // remain and the label reads 90/60 = 1 minute.
+                    double remaining_time = estimated_completion_time - processed_time.TotalSeconds;
+                    if (remaining_time < 60)
                     {
                         labelEstimateCompletionTime.Text = "Time remaining:" + ((int)(estimated_completion_time - (processed_time.TotalSeconds))) + " seconds.";
                     }
-                    else if (estimated_completion_time < (60 * 60))
+                    else if (remaining_time < (60 * 60))
                     {
                         labelEstimateCompletionTime.Text = "Time remaining:" + (int)((estimated_completion_time - (processed_time.TotalSeconds)) / 60) + " minutes.";
                     }

@@ -4,6 +4,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using Ixritra.GX.Controls;
 using GeoEngine.Core.GXNetX;
@@ -199,6 +200,10 @@ namespace Ixritra.Segy.GX.Export
                     WorkDone = 0;//maintains the work done
                     backgroundWorker.RunWorkerAsync(wa);
                     backgroundWorkerForm.ShowDialog();
+                    if (backgroundWorkerForm.Error != null)
+                    {
+                        ExceptionDispatchInfo.Capture(backgroundWorkerForm.Error).Throw();
+                    }
 
                     // A line's data is written only when the worker was not cancelled; cancelling
                     // discards the whole GDB in the catch below.
@@ -1402,6 +1407,10 @@ namespace Ixritra.Segy.GX.Export
             backgroundWorker.RunWorkerAsync();
 
             backgroundWorkerForm.ShowDialog();
+            if (backgroundWorkerForm.Error != null)
+            {
+                ExceptionDispatchInfo.Capture(backgroundWorkerForm.Error).Throw();
+            }
             // Cancel closes the window at once, before the worker reaches its own check.
             UserCancledProcess |= backgroundWorker.CancellationPending;
         }

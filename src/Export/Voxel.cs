@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.ComponentModel;
 using System.Threading;
+using System.Runtime.ExceptionServices;
 
 using Ixritra.Segy.Core;
 using Ixritra.Segy.Core.Exceptions;
@@ -306,6 +307,10 @@ namespace Ixritra.Segy.GX.Export
                 // This blocks until the worker finishes or is cancelled and the progress form
                 // closes.
                 this.backgroundWorkerForm.ShowDialog();
+                if (this.backgroundWorkerForm.Error != null)
+                {
+                    ExceptionDispatchInfo.Capture(this.backgroundWorkerForm.Error).Throw();
+                }
 
                 // The voxel is written only when the pager fill was not cancelled.
                 if (this.backgroundWorker.CancellationPending == false)

@@ -38,8 +38,41 @@ namespace Ixritra.Segy.GX.Tests
             }
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CancelledOrFailedWork_ClosesTheWindow_AndTheErrorIsPassedOn(bool fails)
+        {
+            Exception error = new InvalidOperationException("Reading failed.");
+            using (BackgroundWorkerForm form = new BackgroundWorkerForm())
+            using (System.Windows.Forms.Timer safety = new System.Windows.Forms.Timer { Interval = 10000 })
+            {
+                form.BackgroundWorker.DoWork += (s, e) =>
+                {
+                    if (fails)
+                    {
+                        throw error;
+                    }
+                    e.Cancel = true;
+                };
+                // Closes the window after 10 s should the finish leave it open.
+                safety.Tick += (s, e) => form.Close();
+                form.Shown += (s, e) =>
+                {
+                    safety.Start();
+                    form.BackgroundWorker.RunWorkerAsync();
+                };
+                Stopwatch watch = Stopwatch.StartNew();
+
+                form.ShowDialog();
+
+                Assert.True(watch.ElapsedMilliseconds < 10000);
+                Assert.Same(fails ? error : null, form.Error);
+            }
+        }
+
         [Fact]
-        public void Progress_MovesTheBarsAndLabels_AndTheTimeLeftTakesItsUnitFromTheEstimatedTotal()
+        public void Progress_MovesTheBarsAndLabels_AndTheTimeLeftTakesItsUnitFromWhatRemains()
         {
             string[] timeLeft = new string[2];
             using (BackgroundWorkerForm form = new BackgroundWorkerForm())
@@ -74,7 +107,7 @@ namespace Ixritra.Segy.GX.Tests
                 Assert.Equal("Reading data", form.labelSubTask.Text);
             }
 
-            // Half done, the total is under a minute: seconds. At 1% a tick later it is 100 s or more.
+            // Half done, as long remains as has passed: seconds. At 1% a tick later 99 times that remains.
             Assert.Matches(@"^Time remaining:\d+ seconds\.$", timeLeft[0]);
             Assert.Matches(@"^Time remaining:\d+ minutes\.$", timeLeft[1]);
         }
