@@ -16,6 +16,7 @@ namespace Ixritra.Segy.GX.Export
     using Ixritra.Segy.Core;
     using Ixritra.Segy.Utilities;
     using System.IO;
+    using System.Globalization;
     using Ixritra.Segy.Navigation.CoordinateSystems;
     using Segy.Navigation;
 
@@ -174,7 +175,7 @@ namespace Ixritra.Segy.GX.Export
                     //create xyz file
                     FileStream xyzFs = new FileStream(xyzFile, FileMode.Create, FileAccess.Write);
                     sw = new StreamWriter(xyzFs);
-                    sw.WriteLine("//X\tY\tZ\tValue");
+                    sw.WriteLine("//X,Y,Z,Value");
 
                     // Trace numbers are 1-based and WindowingEnd is included: start 1, end 10 and
                     // decimation 3 visit traces 1, 4, 7 and 10.
@@ -183,7 +184,7 @@ namespace Ixritra.Segy.GX.Export
                         // Assumes every trace has a 240-byte header and the same body size, so
                         // trace 3 with a 4000-byte body starts 2 × 4240 = 8480 bytes after the
                         // first trace.
-                        long traceByte = SegyReader.FirstTraceBytePosition + ((i - 1) * (240 + dataBlockSize));
+                        long traceByte = SegyReader.FirstTraceBytePosition + ((i - 1) * (240L + dataBlockSize));
                         fs.Seek(traceByte, SeekOrigin.Begin);
 
                         //read trace header
@@ -259,15 +260,15 @@ namespace Ixritra.Segy.GX.Export
                                     location.Y = traceDataIndex * 100;
                                 }
                             }
-                            // Fields are separated by commas and formatted with the current
-                            // culture.
-                            sw.WriteLine("{0},{1},{2},{3}", location.X, location.Y, time * SegyReader.Traces.Samples.Interval, value);
+                            // Fields are separated by commas, so numbers keep the invariant
+                            // culture's decimal point.
+                            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", location.X, location.Y, time * SegyReader.Traces.Samples.Interval, value));
                             time += SegyReader.Traces.Samples.DecimationFactor;
                         }
 
                         // Progress is updated once per trace; a stop request ends the loop and
                         // keeps the rows written so far.
-                        CSYS.ProgUpdateL(i, maxWindow);
+                        CSYS.ProgUpdateL((i - SegyReader.Traces.WindowingStart) / SegyReader.Traces.DecimationFactor, maxWindow);
                         if (CSYS.iCheckStop() == 1)
                         {
                             break;

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using GeoEngine.Core.GXNet;
@@ -16,27 +18,51 @@ namespace Ixritra.Segy.GX.Tests
             TestData.ResetHost();
         }
 
+        /// <summary>
+        /// Rows keep decimal points under a culture whose decimal separator is a comma.
+        /// </summary>
         [Theory]
-        [InlineData(1, true)]
-        [InlineData(5, false)]
-        public void Run_WritesARowForEachWindowedSampleOfEachWindowedTrace(int format, bool bigEndian)
+        [InlineData(1, true, "")]
+        [InlineData(5, false, "de-DE")]
+        public void Run_WritesARowForEachWindowedSampleOfEachWindowedTrace(int format, bool bigEndian, string culture)
         {
             string folder = TestData.NewFolder();
             string segy = TestData.WriteSegy(folder, 5, 6, format, bigEndian);
             string xyz = Path.Combine(folder, "out.xyz");
-
-            var result = TestData.RunExample("SegyToXYZ", segy, "--traces", "2", "5", "2", "--samples", "1", "5", "2", "SEGY_XYZ_EXPORT.XYZ_FILENAME_STRING=" + xyz);
+            CultureInfo current = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            Tuple<int, string> result;
+            try
+            {
+                result = TestData.RunExample("SegyToXYZ", segy, "--traces", "2", "5", "2", "--samples", "1", "5", "2", "SEGY_XYZ_EXPORT.XYZ_FILENAME_STRING=" + xyz);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = current;
+            }
 
             Assert.Equal(0, result.Item1);
-            List<string> expected = new List<string> { "//X\tY\tZ\tValue" };
+            List<string> expected = new List<string> { "//X,Y,Z,Value" };
             foreach (int trace in new[] { 2, 4 })
             {
                 for (int step = 0; step < 3; step++)
                 {
-                    expected.Add(string.Format("{0},{1},{2},{3}", TestData.RecX(trace) * 0.01, TestData.RecY(trace) * 0.01, (1 + 2 * step) * 2.0, TestData.Sample(trace, 1 + 2 * step)));
+                    expected.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", TestData.RecX(trace) * 0.01, TestData.RecY(trace) * 0.01, (1 + 2 * step) * 2.0, TestData.Sample(trace, 1 + 2 * step)));
                 }
             }
             Assert.Equal(expected, File.ReadAllLines(xyz));
+        }
+
+        [Fact]
+        public void TracePast2GB_IsReadFromItsOwnPosition()
+        {
+            string folder = TestData.NewFolder();
+            string xyz = Path.Combine(folder, "out.xyz");
+
+            var result = TestData.RunExample("SegyToXYZ", TestData.WriteSegyPast2GB(folder, 9000000), "--traces", "9000000", "9000000", "1", "SEGY_XYZ_EXPORT.XYZ_FILENAME_STRING=" + xyz);
+
+            Assert.Equal(0, result.Item1);
+            Assert.Equal(string.Format(CultureInfo.InvariantCulture, "{0},{1},0,{2}", TestData.RecX(1) * 0.01, TestData.RecY(1) * 0.01, TestData.Sample(1, 0)), File.ReadAllLines(xyz)[1]);
         }
 
         [Theory]

@@ -97,6 +97,23 @@ namespace Ixritra.Segy.GX.Tests
         }
 
         /// <summary>
+        /// Writes data.sgy past 2 GB: traces of one sample, all empty but the last, a copy of
+        /// trace 1 of WriteSegy.
+        /// </summary>
+        public static string WriteSegyPast2GB(string folder, int traces)
+        {
+            string path = WriteSegy(folder, 1, 1);
+            byte[] trace = File.ReadAllBytes(path).Skip(3600).ToArray();
+            using (FileStream file = new FileStream(path, FileMode.Open))
+            {
+                file.SetLength(3600 + (long)traces * trace.Length);
+                file.Seek(-trace.Length, SeekOrigin.End);
+                file.Write(trace, 0, trace.Length);
+            }
+            return path;
+        }
+
+        /// <summary>
         /// Writes a 3D SEG-Y file, traces in inline-major order, and its index database: lines
         /// L(inline) with CrossLine, PosLow, PosHigh, X = inline + crossline / 100, Y = crossline
         /// and Mask, where masked bins get the dummy.
