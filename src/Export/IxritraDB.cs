@@ -1079,7 +1079,7 @@ namespace Ixritra.Segy.GX.Export
             if (bValid)
             {
                 int dirPathTilllastDot = filepath.LastIndexOf("\\");
-                string DirectoryPath = filepath.Substring(0, dirPathTilllastDot);
+                string DirectoryPath = dirPathTilllastDot < 0 ? filepath : filepath.Substring(0, dirPathTilllastDot);
                 System.IO.DriveInfo DriveOfFileToBeCreated = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(DirectoryPath)));
                 ExportedTraceHeaders = new Ixritra.Segy.Core.Traces();
                 // GetRequriedTraceFields must run before the size loop, because it sets

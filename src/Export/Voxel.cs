@@ -125,10 +125,10 @@ namespace Ixritra.Segy.GX.Export
             // check the avalibilty of the disk space
             if (b_return)
             {
-                // The directory is taken up to the last backslash, so this check expects a path
-                // containing one.
+                // The directory is taken up to the last backslash; a bare file name lies on the
+                // drive of the current folder.
                 int index = file_name.LastIndexOf("\\");
-                string dir = file_name.Substring(0, index);
+                string dir = index < 0 ? file_name : file_name.Substring(0, index);
 
                 // Four bytes per sample because the pager holds 32-bit floats. For example, 500
                 // windowed samples × 200 lines × 300 columns × 4 = 120,000,000 bytes, which the
@@ -192,6 +192,10 @@ namespace Ixritra.Segy.GX.Export
 
                     MaxCols = segy3DExport_helper.GetMaxColumnIndex(indexGBD, Lines, CrossLineWindowingSkip, ref startIndexCrossline, ref endIndexCrossline);
                 }
+                // Inclusive sample window reduced by the decimation factor, using integer
+                // division. For example, a window of 100..1099 with factor 2 gives 1 + 999 / 2 =
+                // 500 samples per trace. The free-space check needs it before the dialog shows.
+                windowedSamplesPerTrace = (1 + (SegyReader.Traces.Samples.WindowingEnd - SegyReader.Traces.Samples.WindowingStart) / SegyReader.Traces.Samples.DecimationFactor);
                 indexGBD.Dispose();
                 indexGBD = null;
 
@@ -255,11 +259,6 @@ namespace Ixritra.Segy.GX.Export
 
             try
             {
-                // Inclusive sample window reduced by the decimation factor, using integer
-                // division. For example, a window of 100..1099 with factor 2 gives 1 + 999 / 2 =
-                // 500 samples per trace.
-                windowedSamplesPerTrace = (1 + (SegyReader.Traces.Samples.WindowingEnd - SegyReader.Traces.Samples.WindowingStart) / SegyReader.Traces.Samples.DecimationFactor);
-
                 // check memory availibility
                 long sizeInMB = ((long)windowedSamplesPerTrace * Lines.Count * MaxCols * 4) / (1024 * 1024);
 
@@ -432,8 +431,9 @@ namespace Ixritra.Segy.GX.Export
                 DateTime dtEnd = DateTime.Now;
                 Trace.TraceInformation("SEG-Y PG3D Generated in  {0} s", (dtEnd - dtStart).TotalSeconds);
             }
-            catch
+            catch (UserRequestedCancelException)
             {
+                // A cancel ends the work quietly; any other error reaches the progress window.
             }
         }
 

@@ -73,6 +73,38 @@ namespace Ixritra.Segy.GX.Tests
             Assert.Equal(2, Directory.GetFileSystemEntries(folder).Length);
         }
 
+        [Fact]
+        public void UnreadableIndex_StopsWithItsErrorAndWritesNoVoxel()
+        {
+            string voxel = folder + "\\out.vox";
+
+            var result = TestData.RunExample("Voxel", segy, "--3d", "SEGY_USER_CONFIG.INDEX_GDB_MASK_CHANNEL_STRING=Missing", "SEGY_EXPORT_VOXEL.VOXEL_FILE=" + voxel);
+
+            Assert.Equal(1, result.Item1);
+            Assert.StartsWith("No channel symbol 0 in ", result.Item2);
+            Assert.False(File.Exists(voxel));
+        }
+
+        [Fact]
+        public void VoxelLargerThanTheFreeSpace_IsRefused()
+        {
+            string index = Path.Combine(folder, "large.gdb");
+            File.WriteAllLines(index, new[] { "CHAN CrossLine 3 1" }.Concat(Enumerable.Range(1, 10000).Select(i => "LINE L" + i + " 0"))
+                .Concat(new[] { "DATA L1 CrossLine 10000" }).Concat(Enumerable.Range(1, 10000).Select(i => i.ToString())));
+            string large = TestData.WriteSegy(TestData.NewFolder(), 0, 65535);
+            System.Tuple<int, string> result;
+            using (System.Windows.Forms.Timer safety = new System.Windows.Forms.Timer { Interval = 10000 })
+            {
+                // Answers a box that asks whether to go on, should the export get that far.
+                safety.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList().ForEach(f => f.Close());
+                safety.Start();
+                result = TestData.RunExample("Voxel", large, "--3d", "SEGY_USER_CONFIG.INDEX_GDB_STRING=" + index, "SEGY_EXPORT_VOXEL.VOXEL_FILE=" + folder + "\\out.vox");
+            }
+
+            Assert.Equal(1, result.Item1);
+            Assert.StartsWith("Output Voxel File: Not enough space on the dirve to create file. Requried 24999618 MB available ", result.Item2);
+        }
+
         private System.Tuple<System.Collections.Generic.Dictionary<string, string>, System.Collections.Generic.Dictionary<string, float[]>> Export(params string[] options)
         {
             string voxel = folder + "\\out.vox";
