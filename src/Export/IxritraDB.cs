@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Windows.Forms;
 using Ixritra.GX.Controls;
 using GeoEngine.Core.GXNetX;
@@ -112,7 +113,10 @@ namespace Ixritra.Segy.GX.Export
                 }
                 catch (CERROR e)
                 {
-                    MessageBox.Show(e.Message, "An Exception was thrown do you want to continue?", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
+                    if (MessageBox.Show(e.Message, "An Exception was thrown do you want to continue?", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
+                    {
+                        throw new UserRequestedCancelException();
+                    }
                 }
 
             }
@@ -271,6 +275,7 @@ namespace Ixritra.Segy.GX.Export
                 catch (Exception e)
                 {
                     Trace.TraceInformation("IxritraDB::Read2DSegy{0}", e.Message);
+                    throw;
                 }
             }
 
@@ -294,7 +299,7 @@ namespace Ixritra.Segy.GX.Export
                         //Report progress percentages
                         if (finished % 5 == 0)
                         {
-                            WorkDone += finished;
+                            Interlocked.Add(ref WorkDone, finished);
                             backgroundWorker.ReportProgress(WorkDone * 100 / endIndex, info);
                             finished = 0;
                         }
@@ -303,6 +308,8 @@ namespace Ixritra.Segy.GX.Export
             }
             catch
             {
+                // The loop passes the error on to the progress window and the export.
+                throw;
             }
             finally
             {
@@ -410,6 +417,7 @@ namespace Ixritra.Segy.GX.Export
                 catch (Exception e)
                 {
                     Trace.TraceInformation("IxritraDB::Read2DSegy{0}", e.Message);
+                    throw;
                 }
             }
 
@@ -429,7 +437,7 @@ namespace Ixritra.Segy.GX.Export
                         // records of header plus sample bytes. For example, with a 240 byte header
                         // and 1000 four-byte samples, trace 3 starts 2 * 4240 = 8480 bytes past
                         // the first trace.
-                        long pos = SegyReader.FirstTraceBytePosition + (i - 1) * (Ixritra.Segy.Core.TraceHeader.TotalByteLength + traceValuesBufferSize);
+                        long pos = SegyReader.FirstTraceBytePosition + (i - 1) * ((long)Ixritra.Segy.Core.TraceHeader.TotalByteLength + traceValuesBufferSize);
                         ReadTraceValues(segyStream, pos, i, j, samplesVV, samplesVector);
 
 
@@ -437,7 +445,7 @@ namespace Ixritra.Segy.GX.Export
                         //Report progress percentages
                         if (finished % 5 == 0)
                         {
-                            WorkDone += finished;
+                            Interlocked.Add(ref WorkDone, finished);
                             backgroundWorker.ReportProgress(WorkDone * 100 / endIndex, info);
                             finished = 0;
                         }
@@ -446,6 +454,8 @@ namespace Ixritra.Segy.GX.Export
             }
             catch
             {
+                // The loop passes the error on to the progress window and the export.
+                throw;
             }
             finally
             {
@@ -477,22 +487,31 @@ namespace Ixritra.Segy.GX.Export
             info.TaskType = BackgroundWorkerForm.ProgressInfo.ProgressType.MainTask;
 
             int label = 0;
+            // A split inline is read and written a part at a time, each part a share of the
+            // windowed crosslines on the line created for it, line_s.
+            int startCrossline = startIndexCrossline, endCrossline = endIndexCrossline;
+            int partSpan = (MaxCols + InlineSplits - 1) / InlineSplits * CrossLineWindowingSkip;
 
             foreach (string Line in Lines)
             {
-                ReadInlineTraces(Line);
-                string channel = Line;
-                WorkDone = 0;
+                for (int s = 0; s < InlineSplits; s++)
+                {
+                    startIndexCrossline = startCrossline + s * partSpan;
+                    endIndexCrossline = Math.Min(endCrossline, startIndexCrossline + partSpan);
+                    ReadInlineTraces(Line);
+                    string channel = InlineSplits > 1 ? string.Format("{0}_{1}", Line, s) : Line;
+                    WorkDone = 0;
 
-                // One processor is left free for the UI thread, with at least one worker.
-                MPBase<long>.ProcessorCount = Math.Max(1, Environment.ProcessorCount-1);
-                For<long>.InterleavedTaskRequringThreadID taskPart = new For<long>.InterleavedTaskRequringThreadID(Read3DSegy);
-                For<long> handle = new For<long>();
-                handle.Run(TracePositionInFile3D, null, taskPart);
-                handle.WaitComplete();
+                    // One processor is left free for the UI thread, with at least one worker.
+                    MPBase<long>.ProcessorCount = Math.Max(1, Environment.ProcessorCount-1);
+                    For<long>.InterleavedTaskRequringThreadID taskPart = new For<long>.InterleavedTaskRequringThreadID(Read3DSegy);
+                    For<long> handle = new For<long>();
+                    handle.Run(TracePositionInFile3D, null, taskPart);
+                    handle.WaitComplete();
 
-                int lineSymbol = segyGDB.FindSymb(channel, 1);
-                WriteChannelData(lineSymbol);
+                    int lineSymbol = segyGDB.FindSymb(channel, 1);
+                    WriteChannelData(lineSymbol);
+                }
                 label++;
                 info.TaskLabel = string.Format("Reading line {0} of {1}. ", label, Lines.Count);
                 backgroundWorker.ReportProgress(label, info);
@@ -502,6 +521,8 @@ namespace Ixritra.Segy.GX.Export
                     break;
                 }
             }
+            startIndexCrossline = startCrossline;
+            endIndexCrossline = endCrossline;
         }
 
         private void CreateVVs(int TracesPerLine)
@@ -642,15 +663,15 @@ namespace Ixritra.Segy.GX.Export
             int index = 0;
             bool SkipCoordinates = false;
 
-            // index counts header properties, and the value goes into traceHeaderFields[index], so
-            // this assumes the two follow the same order; an index past the end is skipped.
+            // A field's value goes into the VV at the field's place in requriedTraceFields, which
+            // matches traceHeaderFields there because Samples never comes before a header field;
+            // a field that is not required has no VV and is skipped.
             foreach (KeyValuePair<string, object> keyValuePair in traceHeader.Properties)
             {
+                index = Array.IndexOf(requriedTraceFields, keyValuePair.Key);
                 switch (keyValuePair.Key)
                 {
-                    case "TRACE_MASK":
-                        break;
-                    case "ScalarForCoordinates":
+                    case "SEGY_TRACE_MASK":
                         break;
                     case "X":
                     case "GroupCoordinateX":
@@ -662,12 +683,13 @@ namespace Ixritra.Segy.GX.Export
                             SkipCoordinates = true;
                             break;
                         }
+                    case "ScalarForCoordinates":
                     default:
                         {
                             lock (traceHeaderFields)
                             {
                                 float FieldValue = FieldProperty.GetFloatValue(keyValuePair.Value);
-                                if (index < traceHeaderFields.Length)
+                                if (index >= 0 && index < traceHeaderFields.Length)
                                 {
                                     traceHeaderFields[index].SetReal(VVindex, FieldValue);
                                 }
@@ -675,7 +697,6 @@ namespace Ixritra.Segy.GX.Export
                             break;
                         }
                 }
-                index++;
             }
 
             if (SkipCoordinates)
@@ -1379,6 +1400,10 @@ namespace Ixritra.Segy.GX.Export
                     segyGDB.Dispose();
                 }
                 DeleteVVsAndVA();
+                if (m_IndexGBD != null)
+                {
+                    m_IndexGBD.Dispose();
+                }
                 if (gxNet != null)
                 {
                     gxNet.Dispose();
@@ -1390,6 +1415,7 @@ namespace Ixritra.Segy.GX.Export
         {
 
             DateTime startProcess = DateTime.Now;
+            gxNet.Dispose();
             gxNet = new Ixritra.Desktop.GXNetX.CGX_NET("SEGY_3D", "Export", 0, 0, 0);
             m_IndexGBD = GeoEngine.Core.GXNetX.CDB.OpenReadOnly(gxNet, IndexGDBFileName, "SUPER", "");
 
@@ -1559,6 +1585,7 @@ namespace Ixritra.Segy.GX.Export
             catch (CERROR e)
             {
                 Trace.TraceInformation(e.Message);
+                throw;
             }
             finally
             {

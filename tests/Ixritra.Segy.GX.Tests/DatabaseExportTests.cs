@@ -34,12 +34,26 @@ namespace Ixritra.Segy.GX.Tests
         }
 
         [Fact]
+        public void Export2D_ReadsATracePast2GBFromItsOwnPosition()
+        {
+            string folder = TestData.NewFolder();
+            string gdb = folder + "\\out.gdb";
+
+            var result = TestData.RunExample("IxritraDB", TestData.WriteSegyPast2GB(folder, 9000000), "--traces", "9000000", "9000000", "1", "SEGY_EXPORT_GDB.GDB_FILE=" + gdb);
+
+            Assert.Equal(0, result.Item1);
+            AssertChannel(new[] { TestData.CdpX(1) * 0.01 }, gdb, "L1", "X");
+            AssertChannel(new double[] { TestData.Sample(1, 0) }, gdb, "L1", "Samples");
+        }
+
+        [Fact]
         public void AllFields_EachChannelHoldsItsOwnFieldsValues()
         {
             string gdb = RunInteractive(TestData.WriteSegy(TestData.NewFolder(), 3, 2), export => TestData.Find<RadioButton>(export, "radioButtonAll").Checked = true);
 
             int[] traces = { 1, 2, 3 };
             AssertChannel(traces.Select(t => -100.0), gdb, "L1", "SourceGroupScalar");
+            AssertChannel(traces.Select(t => -100.0), gdb, "L1", "ScalarForCoordinates");
             AssertChannel(traces.Select(t => (double)TestData.RecX(t)), gdb, "L1", "RecGruopLocationX");
             AssertChannel(traces.Select(t => (double)TestData.RecY(t)), gdb, "L1", "RecGruopLocationY");
             AssertChannel(traces.Select(t => TestData.CdpX(t) * 0.01), gdb, "L1", "X");
@@ -113,6 +127,20 @@ namespace Ixritra.Segy.GX.Tests
             AssertChannel(new[] { TestData.X(10, 20), TestData.X(10, 21), TestData.X(10, 22) }, gdb, "L10", "X");
             AssertChannel(new[] { 20.0, -1e32, 22.0 }, gdb, "L11", "Y");
             AssertChannel(new double[] { TestData.Sample(4, 0), TestData.Sample(4, 1), -1e32, -1e32, TestData.Sample(6, 0), TestData.Sample(6, 1) }, gdb, "L11", "Samples");
+        }
+
+        [Fact]
+        public void Export3D_UnreadableIndex_StopsWithItsErrorAndCommitsNothing()
+        {
+            string folder = TestData.NewFolder();
+            string segy = TestData.Write3D(folder, new[] { 10, 11 }, new[] { 20, 21 }, 1);
+            string gdb = folder + "\\out.gdb";
+
+            var result = TestData.RunExample("IxritraDB", segy, "--3d", "SEGY_USER_CONFIG.INDEX_GDB_MASK_CHANNEL_STRING=Missing", "SEGY_EXPORT_GDB.GDB_FILE=" + gdb);
+
+            Assert.Equal(1, result.Item1);
+            Assert.StartsWith("No channel symbol 0 in ", result.Item2);
+            Assert.Empty(TestData.Lines(gdb));
         }
 
         [Fact]
