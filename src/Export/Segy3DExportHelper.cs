@@ -52,14 +52,15 @@ namespace Ixritra.Segy.GX.Export
                     int endIndex = 0;
                     for (var j = i; j < Lines.Count; j++)
                     {
-                        // If the end inline is never found, endIndex stops at the last list index.
+                        // If the end inline is never found, endIndex stops at the last list index
+                        // and is then set to the list's count.
                         current = Int32.Parse(Lines[j].Substring(1));
                         endIndex = j;
                         if (current == endInline)
                             break;
                     }
 
-                    if (endIndex == startInline)
+                    if (current != endInline)
                         endIndex = Lines.Count;
 
                     for (var j = i; j <= endIndex; j = j + inlineSkip)
@@ -183,6 +184,7 @@ namespace Ixritra.Segy.GX.Export
             }
 
             IndexGBD.UnLockSymb(chanH);
+            xlineVV.Dispose();
             return maxLength;
         }
 
