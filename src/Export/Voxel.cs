@@ -449,16 +449,16 @@ namespace Ixritra.Segy.GX.Export
             BackgroundWorkerForm.ProgressInfo pInfo = new BackgroundWorkerForm.ProgressInfo();
             pInfo.TaskType = BackgroundWorkerForm.ProgressInfo.ProgressType.SubTask;
 
-            IntegerTypes fourBytes = new IntegerTypes();
+            IntegerTypes traceBytePosition = new IntegerTypes();
             FileStream fs = null;
-            IVV Ivv = null;
-            IVV IvvLine = null;
-            IVV IvvPosLow = null;
             IVV IvvPosHigh = null;
+            IVV IvvMask = null;
+            IVV IvvPosLow = null;
+            IVV IvvSamples = null;
             FloatVector floatVector = null;
-            IntVector intVector = null;
-            IntVector intVectorLine = null;
+            IntVector intVectorMask = null;
             IntVector intVectorPosHigh = null;
+            IntVector intVectorPosLow = null;
             int index = 0;
             try
             {
@@ -467,11 +467,11 @@ namespace Ixritra.Segy.GX.Export
                 // VV creation through the shared GX context is serialized across worker threads.
                 lock (m_gxnet)
                 {
-                    IvvLine = IVV.CreateExt(m_gxnet, 3, 0);
-                    IvvLine.MakeMemBased();
+                    IvvMask = IVV.CreateExt(m_gxnet, 3, 0);
+                    IvvMask.MakeMemBased();
 
-                    Ivv = IVV.CreateExt(m_gxnet, 3, 0);
-                    Ivv.MakeMemBased();
+                    IvvPosHigh = IVV.CreateExt(m_gxnet, 3, 0);
+                    IvvPosHigh.MakeMemBased();
 
                     IvvPosLow = IVV.CreateExt(m_gxnet, 3, 0);
                     IvvPosLow.MakeMemBased();
@@ -481,21 +481,21 @@ namespace Ixritra.Segy.GX.Export
                     // since sample size can be limited we will supply the windowedSampleSize
                     // if it is set to 0, the vv contains the same number of element as that of the group
                     // that owns it 
-                    IvvPosHigh = IVV.CreateExt(m_gxnet, 4, this.windowedSamplesPerTrace);
-                    IvvPosHigh.MakeMemBased();
+                    IvvSamples = IVV.CreateExt(m_gxnet, 4, this.windowedSamplesPerTrace);
+                    IvvSamples.MakeMemBased();
 
-                    floatVector = CGXNETCore.GetFloatVV(IvvPosHigh, this.windowedSamplesPerTrace);
+                    floatVector = CGXNETCore.GetFloatVV(IvvSamples, this.windowedSamplesPerTrace);
                 }
 
                 // The low four bits of the data type size give the bytes per sample. The byte
                 // offsets in the windowing loop below depend on that width.
-                int fourBypeInfo = (int)SegyReader.BinaryHeader.DataTypeSize & 0x0f;
-                int samplesPerTrace = (int)SegyReader.Traces.Samples.Count;
-                int bufferSizeInBytes = samplesPerTrace * fourBypeInfo;
+                int bytesPerSample = (int)SegyReader.BinaryHeader.DataTypeSize & 0x0f;
+                int samplesPerTrace = SegyReader.Traces.Samples.Count;
+                int bufferSizeInBytes = samplesPerTrace * bytesPerSample;
 
                 int channelIndex_MASK = 0;
-                int channelIndex_INLINE = 0;
-                int channelIndex_CROSSLINE = 0;
+                int channelIndex_POSHIGH = 0;
+                int channelIndex_POSLOW = 0;
 
                 lock (m_IndexGBD)
                 {
@@ -505,11 +505,11 @@ namespace Ixritra.Segy.GX.Export
                     }
                     if (m_IndexGBD.iExistChan("PosHigh") == 1)
                     {
-                        channelIndex_INLINE = m_IndexGBD.FindChan("PosHigh");
+                        channelIndex_POSHIGH = m_IndexGBD.FindChan("PosHigh");
                     }
                     if (m_IndexGBD.iExistChan("PosLow") == 1)
                     {
-                        channelIndex_CROSSLINE = m_IndexGBD.FindChan("PosLow");
+                        channelIndex_POSLOW = m_IndexGBD.FindChan("PosLow");
                     }
                 }
 
@@ -518,19 +518,19 @@ namespace Ixritra.Segy.GX.Export
                 if (end > this.Lines.Count)
                     end = this.Lines.Count;
 
-                for (int iSymbol = start; iSymbol < end; iSymbol += inc)
+                for (int lineIndex = start; lineIndex < end; lineIndex += inc)
                 {
                     if (this.backgroundWorker.CancellationPending == true)
                     {
                         throw new Ixritra.Segy.Core.Exceptions.UserRequestedCancelException();
                     }
 
-                    if (iSymbol == this.Lines.Count)
+                    if (lineIndex == this.Lines.Count)
                     {
                         break;
                     }
 
-                    string line = Lines[iSymbol];
+                    string line = Lines[lineIndex];
                     if (line != null)
                     {
                         // The index database is read by one thread at a time. Each symbol is
@@ -538,30 +538,30 @@ namespace Ixritra.Segy.GX.Export
                         // afterwards.
                         lock (m_IndexGBD)
                         {
-                            int iLine = m_IndexGBD.FindSymb(line, 1);
+                            int lineSymbol = m_IndexGBD.FindSymb(line, 1);
 
-                            m_IndexGBD.LockSymb(iLine, 0, -1);
+                            m_IndexGBD.LockSymb(lineSymbol, 0, -1);
 
                             m_IndexGBD.LockSymb(channelIndex_MASK, 0, -1);
-                            m_IndexGBD.LockSymb(channelIndex_INLINE, 0, -1);
-                            m_IndexGBD.LockSymb(channelIndex_CROSSLINE, 0, -1);
+                            m_IndexGBD.LockSymb(channelIndex_POSHIGH, 0, -1);
+                            m_IndexGBD.LockSymb(channelIndex_POSLOW, 0, -1);
 
-                            m_IndexGBD.GetChanVV(iLine, channelIndex_MASK, IvvLine);
-                            m_IndexGBD.GetChanVV(iLine, channelIndex_INLINE, Ivv);
-                            m_IndexGBD.GetChanVV(iLine, channelIndex_CROSSLINE, IvvPosLow);
+                            m_IndexGBD.GetChanVV(lineSymbol, channelIndex_MASK, IvvMask);
+                            m_IndexGBD.GetChanVV(lineSymbol, channelIndex_POSHIGH, IvvPosHigh);
+                            m_IndexGBD.GetChanVV(lineSymbol, channelIndex_POSLOW, IvvPosLow);
 
-                            m_IndexGBD.UnLockSymb(channelIndex_CROSSLINE);
-                            m_IndexGBD.UnLockSymb(channelIndex_INLINE);
+                            m_IndexGBD.UnLockSymb(channelIndex_POSLOW);
+                            m_IndexGBD.UnLockSymb(channelIndex_POSHIGH);
                             m_IndexGBD.UnLockSymb(channelIndex_MASK);
-                            m_IndexGBD.UnLockSymb(iLine);
+                            m_IndexGBD.UnLockSymb(lineSymbol);
                         }
 
-                        int length = Ivv.iLength();
+                        int length = IvvPosHigh.iLength();
                         lock (m_gxnet)
                         {
-                            intVector = CGXNETCore.GetIntVV(IvvLine, length);
-                            intVectorLine = CGXNETCore.GetIntVV(Ivv, length);
-                            intVectorPosHigh = CGXNETCore.GetIntVV(IvvPosLow, length);
+                            intVectorMask = CGXNETCore.GetIntVV(IvvMask, length);
+                            intVectorPosHigh = CGXNETCore.GetIntVV(IvvPosHigh, length);
+                            intVectorPosLow = CGXNETCore.GetIntVV(IvvPosLow, length);
                         }
                         int positionIndex = 0;
                         for (int j = this.startIndexCrossline; j < this.endIndexCrossline; j++)
@@ -579,19 +579,18 @@ namespace Ixritra.Segy.GX.Export
                             // This sentinel in the mask channel marks a position with no trace.
                             // The read is skipped, but positionIndex still advances, so that cell
                             // keeps the dummy value set when the pager was created.
-                            if (intVector[j] != -2147483647)
+                            if (intVectorMask[j] != -2147483647)
                             {
                                 // The index database keeps each trace's file offset as two 32-bit
                                 // halves, with PosLow as the low word and PosHigh as the high
                                 // word. IntegerTypes joins them into one 64-bit offset so files
                                 // over 2 GB can be addressed.
-                                fourBytes.Integer0 = intVectorPosHigh[j];
-                                fourBytes.Integer1 = intVectorLine[j];
+                                traceBytePosition.Integer0 = intVectorPosLow[j];
+                                traceBytePosition.Integer1 = intVectorPosHigh[j];
 
                                 // The stored offset points at the trace header, so skip its 240
                                 // bytes to reach the first sample.
-                                long traceHeaderSize = 240;
-                                long filePosition = fourBytes.Long0 + traceHeaderSize;
+                                long filePosition = traceBytePosition.Long0 + TraceHeader.TotalByteLength;
 
                                 fs.Seek(filePosition, SeekOrigin.Begin);
                                 byte[] bytes = new byte[bufferSizeInBytes];
@@ -602,32 +601,32 @@ namespace Ixritra.Segy.GX.Export
 
                                 if (SegyReader.isBigEndian == true)
                                 {
-                                    BitUtils.MakeBufferLittleEndian(ref bytes, SegyReader.BinaryHeader.DataTypeSize); ;
+                                    BitUtils.MakeBufferLittleEndian(ref bytes, SegyReader.BinaryHeader.DataTypeSize);
                                 }
 
                                 // copy to float vector and perform windowing at the sample level
-                                int bufferIndex = this.SegyReader.Traces.Samples.WindowingStart * fourBypeInfo;
+                                int bufferIndex = this.SegyReader.Traces.Samples.WindowingStart * bytesPerSample;
                                 // The vector is filled from its last slot backwards, so the last
                                 // sample the decimation reaches lands at index 0 and the trace is
                                 // stored in reverse order. This matches the negative z origin
                                 // taken from that sample in Execute.
                                 int i = this.windowedSamplesPerTrace - 1;
-                                while (bufferIndex <= this.SegyReader.Traces.Samples.WindowingEnd * fourBypeInfo)
+                                while (bufferIndex <= this.SegyReader.Traces.Samples.WindowingEnd * bytesPerSample)
                                 {
                                     floatVector[i--] = FieldProperty.FloatBitConvert(this.SegyReader.BinaryHeader.DataTypeSize, bytes, bufferIndex);
-                                    bufferIndex += fourBypeInfo * this.SegyReader.Traces.Samples.DecimationFactor;
+                                    bufferIndex += bytesPerSample * this.SegyReader.Traces.Samples.DecimationFactor;
                                 }
                                 // Pager writes from different threads are serialized.
                                 lock (segyPG3D)
                                 {
                                     if (this.XAxisDirectionReversed)
                                     {
-                                        this.segyPG3D.WriteTrace3D(positionIndex, iSymbol, 0, 0, IvvPosHigh);
+                                        this.segyPG3D.WriteTrace3D(positionIndex, lineIndex, 0, 0, IvvSamples);
 
                                     }
                                     else
                                     {
-                                        this.segyPG3D.WriteTrace3D(iSymbol, positionIndex, 0, 0, IvvPosHigh);
+                                        this.segyPG3D.WriteTrace3D(lineIndex, positionIndex, 0, 0, IvvSamples);
                                     }
                                 }
                             }
@@ -658,10 +657,10 @@ namespace Ixritra.Segy.GX.Export
             }
             finally
             {
-                if (Ivv != null) Ivv.Dispose();
-                if (IvvLine != null) IvvLine.Dispose();
-                if (IvvPosLow != null) IvvPosLow.Dispose();
                 if (IvvPosHigh != null) IvvPosHigh.Dispose();
+                if (IvvMask != null) IvvMask.Dispose();
+                if (IvvPosLow != null) IvvPosLow.Dispose();
+                if (IvvSamples != null) IvvSamples.Dispose();
                 if (fs != null)
                     fs.Close();
             }
