@@ -168,15 +168,15 @@ namespace Ixritra.Segy.GX
                     double remaining_time = estimated_completion_time - processed_time.TotalSeconds;
                     if (remaining_time < 60)
                     {
-                        labelEstimateCompletionTime.Text = "Time remaining:" + ((int)(estimated_completion_time - (processed_time.TotalSeconds))) + " seconds.";
+                        labelEstimateCompletionTime.Text = "Time remaining:" + (int)remaining_time + " seconds.";
                     }
                     else if (remaining_time < (60 * 60))
                     {
-                        labelEstimateCompletionTime.Text = "Time remaining:" + (int)((estimated_completion_time - (processed_time.TotalSeconds)) / 60) + " minutes.";
+                        labelEstimateCompletionTime.Text = "Time remaining:" + (int)(remaining_time / 60) + " minutes.";
                     }
                     else
                     {
-                        labelEstimateCompletionTime.Text = "Time remaining:" + (int)((estimated_completion_time - (processed_time.TotalSeconds)) / 3600) + " hours.";
+                        labelEstimateCompletionTime.Text = "Time remaining:" + (int)(remaining_time / 3600) + " hours.";
                     }
 
                     updateTimeRemaining = false;

@@ -851,8 +851,8 @@ namespace Ixritra.Segy.GX.Export
             // 
             this.fileEditControlGDB.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.fileEditControlGDB.ErrorProviderBuddy = this.labelControlGDB;
-            this.fileEditControlGDB.FileMustExist = (Ixritra.GX.Controls.FileMustExistEnum)0;
-            this.fileEditControlGDB.FileOpenSave = (Ixritra.GX.Controls.FileOpenSaveEnum)1;
+            this.fileEditControlGDB.FileMustExist = Ixritra.GX.Controls.FileMustExistEnum.No;
+            this.fileEditControlGDB.FileOpenSave = Ixritra.GX.Controls.FileOpenSaveEnum.Save;
             this.fileEditControlGDB.Filters = new Ixritra.GX.Controls.Helpers.FileFilters[] {
         (Ixritra.GX.Controls.Helpers.FileFilters)2};
             this.fileEditControlGDB.Font = new System.Drawing.Font("Tahoma", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
@@ -1363,7 +1363,7 @@ namespace Ixritra.Segy.GX.Export
                 datatype = this.SegyReader.BinaryHeader.DataTypeSize;
                 // The low four bits of the data type code give the bytes per sample.
                 sample_size = (int)datatype & 15; // lower 4 bits
-                traceValuesBufferSize = sample_size * (int)SegyReader.Traces.Samples.Count;
+                traceValuesBufferSize = sample_size * SegyReader.Traces.Samples.Count;
                 gdbFileName = fileEditControlGDB.CurrentValue();
                 gxNet = new Ixritra.Desktop.GXNetX.CGX_NET("SEG-Y GDB", "Export", 0, 0, 0);
 
@@ -1469,8 +1469,6 @@ namespace Ixritra.Segy.GX.Export
                 YVV = CVV.CreateExt(gxNet, 5, 0);
                 YVV.MakeMemBased();
 
-                int traceSize = (int)this.SegyReader.BinaryHeader.DataTypeSize & 15;
-                int samples = (int)this.SegyReader.Traces.Samples.Count;
                 int MaskChannel = 0;
                 int PosHightChannel = 0;
                 int PosLowChannel = 0;
@@ -1520,7 +1518,7 @@ namespace Ixritra.Segy.GX.Export
                 m_IndexGBD.UnLockSymb(MaskChannel);
                 m_IndexGBD.UnLockSymb(lineSymbol);
 
-                int CrossLines = (int)PosHighVV.iLength();
+                int CrossLines = PosHighVV.iLength();
 
                 MaskData = CGXNETCore.GetIntVV(MaskVV, CrossLines);
                 TraceBytePosHighData = CGXNETCore.GetIntVV(PosHighVV, CrossLines);

@@ -144,11 +144,11 @@ namespace Ixritra.Segy.GX.Export
                     int found = 1;
                     int index = -1;
 
-                    Ixritra.Desktop.GXNet.CVVU.BinarySearch(xlineVV, (double)startCrossLine, ref index, ref found);
+                    Ixritra.Desktop.GXNet.CVVU.BinarySearch(xlineVV, startCrossLine, ref index, ref found);
                     if (found == index)
                     {
                         startIndexCrossline = index;
-                        Ixritra.Desktop.GXNet.CVVU.BinarySearch(xlineVV, (double)endCrossLine, ref index, ref found);
+                        Ixritra.Desktop.GXNet.CVVU.BinarySearch(xlineVV, endCrossLine, ref index, ref found);
                         // When the end crossline is not matched the span runs to the channel end;
                         // otherwise index plus one makes the end exclusive.
                         if (found != index)

@@ -154,11 +154,6 @@ namespace Ixritra.Segy.GX.Export
             StreamWriter sw = null;
             try
             {
-                var surveyType = SegyReader.SurveyType;
-                DateTime start = DateTime.Now;
-                int numberOfTraces = (SegyReader.Traces.WindowingEnd - SegyReader.Traces.WindowingStart) / SegyReader.Traces.DecimationFactor;
-                int offset = SegyReader.Traces.WindowingStart;
-
                 // The low four bits of DataTypeSize give the bytes per sample; with 4-byte samples
                 // and 1000 samples a trace body is 4000 bytes.
                 int dataSize = ((int)SegyReader.BinaryHeader.DataTypeSize & 0x0F);
@@ -184,14 +179,14 @@ namespace Ixritra.Segy.GX.Export
                         // Assumes every trace has a 240-byte header and the same body size, so
                         // trace 3 with a 4000-byte body starts 2 × 4240 = 8480 bytes after the
                         // first trace.
-                        long traceByte = SegyReader.FirstTraceBytePosition + ((i - 1) * (240L + dataBlockSize));
+                        long traceByte = SegyReader.FirstTraceBytePosition + ((i - 1) * ((long)TraceHeader.TotalByteLength + dataBlockSize));
                         fs.Seek(traceByte, SeekOrigin.Begin);
 
                         //read trace header
-                        byte[] trace_header = new byte[240];
+                        byte[] trace_header = new byte[TraceHeader.TotalByteLength];
                         // A short read throws and ends the export; rows already written remain in
                         // the output file.
-                        if (fs.Read(trace_header, 0, 240) != 240)
+                        if (fs.Read(trace_header, 0, TraceHeader.TotalByteLength) != TraceHeader.TotalByteLength)
                         {
                             throw new Ixritra.Segy.Core.Exceptions.InvalidFileException("File too short.");
                         }
@@ -277,7 +272,6 @@ namespace Ixritra.Segy.GX.Export
                     }
 
                 }
-                DateTime end = DateTime.Now;
             }
             finally
             {
@@ -345,7 +339,7 @@ namespace Ixritra.Segy.GX.Export
             this.fileEditControlXYZFile.FileMustBeWriteable = Ixritra.GX.Controls.FileMustBeWriteableEnum.NotNecessary;
             this.fileEditControlXYZFile.FileOpenSave = Ixritra.GX.Controls.FileOpenSaveEnum.Save;
             this.fileEditControlXYZFile.Filters = new Ixritra.GX.Controls.Helpers.FileFilters[] {
-        ((Ixritra.GX.Controls.Helpers.FileFilters)(Ixritra.GX.Controls.Helpers.FileFilters.CSVs))};
+        Ixritra.GX.Controls.Helpers.FileFilters.CSVs};
             this.fileEditControlXYZFile.Font = new System.Drawing.Font("Tahoma", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
             this.fileEditControlXYZFile.Location = new System.Drawing.Point(89, 9);
             this.fileEditControlXYZFile.Name = "fileEditControlXYZFile";
