@@ -38,7 +38,7 @@ namespace Ixritra.Segy.GX.Export
         private GeoEngine.Core.GXNetX.CGXNETCore gxNet;
         private string IndexGDBFileName;
         private List<string> Lines;
-        private GeoEngine.Core.GXNetX.CDB m_IndexGBD;
+        private GeoEngine.Core.GXNetX.CDB m_IndexGDB;
         private string MaskChannelName;
         private int MaxCols;
         private string[] requriedTraceFields;
@@ -64,7 +64,7 @@ namespace Ixritra.Segy.GX.Export
         public SegyReader SegyReader { get; set; }
 
         #region Utitities
-        public void CreateGBBChannels()
+        public void CreateGDBChannels()
         {
             // -2147483647 marks "channel not created"; the projection is set only when both X and
             // Y channels exist.
@@ -150,7 +150,7 @@ namespace Ixritra.Segy.GX.Export
                 segyGDB.SetLineType(sym, 0); // set the line type to be normal with time
                 segyGDB.UnLockSymb(sym);
             }
-            CreateGBBChannels();
+            CreateGDBChannels();
         }
         #endregion
 
@@ -161,7 +161,7 @@ namespace Ixritra.Segy.GX.Export
             DateTime startProcess = DateTime.Now;
 
             int NTraces = 1 +(SegyReader.Traces.WindowingEnd - SegyReader.Traces.WindowingStart) / SegyReader.Traces.DecimationFactor;
-            int GDBLinesRequried = GetGBDLinesRequried(NTraces);
+            int GDBLinesRequried = GetGDBLinesRequried(NTraces);
             CreateGDB(GDBLinesRequried);
             int tracesPerLine = NTraces / GDBLinesRequried;
             backgroundWorkerForm = new BackgroundWorkerForm();
@@ -241,7 +241,7 @@ namespace Ixritra.Segy.GX.Export
             }
         }
 
-        public int GetGBDLinesRequried(int nTraces)
+        public int GetGDBLinesRequried(int nTraces)
         {
             // The low four bits of DataTypeSize give the byte size of one sample, the same mask
             // used for sample_size.
@@ -337,7 +337,7 @@ namespace Ixritra.Segy.GX.Export
                     }
 
                     Ixritra.Segy.Core.TraceHeader th = Ixritra.Segy.Core.TraceHeader.CreateFromTraceHeaderBytes(ExportedTraceHeaders, traceHeader, SegyReader.isBigEndian);
-                    UpdateTraceHeaderFiledsVVs(TraceIndex, index, th);
+                    UpdateTraceHeaderFieldsVVs(TraceIndex, index, th);
 
                     if (samplesVA != null)
                     {
@@ -652,13 +652,13 @@ namespace Ixritra.Segy.GX.Export
         #endregion
 
         #region events
-        private void TraceFiledSelection_CheckedChanged(object sender, EventArgs e)
+        private void TraceFieldSelection_CheckedChanged(object sender, EventArgs e)
         {
             this.listBoxTraceFields.Enabled = this.radioButtonSelectFields.Checked;
         }
         #endregion
 
-        private void UpdateTraceHeaderFiledsVVs(int TraceIndex, int VVindex, Ixritra.Segy.Core.TraceHeader traceHeader)
+        private void UpdateTraceHeaderFieldsVVs(int TraceIndex, int VVindex, Ixritra.Segy.Core.TraceHeader traceHeader)
         {
             int index = 0;
             bool SkipCoordinates = false;
@@ -946,7 +946,7 @@ namespace Ixritra.Segy.GX.Export
             this.radioButtonSelectFields.Size = new System.Drawing.Size(84, 17);
             this.radioButtonSelectFields.TabIndex = 37;
             this.radioButtonSelectFields.Text = "Select Fields";
-            this.radioButtonSelectFields.CheckedChanged += new System.EventHandler(this.TraceFiledSelection_CheckedChanged);
+            this.radioButtonSelectFields.CheckedChanged += new System.EventHandler(this.TraceFieldSelection_CheckedChanged);
             // 
             // radioButtonAll
             // 
@@ -963,7 +963,7 @@ namespace Ixritra.Segy.GX.Export
             this.radioButtonAll.Size = new System.Drawing.Size(36, 17);
             this.radioButtonAll.TabIndex = 36;
             this.radioButtonAll.Text = "All";
-            this.radioButtonAll.CheckedChanged += new System.EventHandler(this.TraceFiledSelection_CheckedChanged);
+            this.radioButtonAll.CheckedChanged += new System.EventHandler(this.TraceFieldSelection_CheckedChanged);
             // 
             // listBoxTraceFields
             // 
@@ -990,7 +990,7 @@ namespace Ixritra.Segy.GX.Export
             this.radioButtonXYSample.Size = new System.Drawing.Size(133, 17);
             this.radioButtonXYSample.TabIndex = 34;
             this.radioButtonXYSample.Text = "X,Y and Sample Values";
-            this.radioButtonXYSample.CheckedChanged += new System.EventHandler(this.TraceFiledSelection_CheckedChanged);
+            this.radioButtonXYSample.CheckedChanged += new System.EventHandler(this.TraceFieldSelection_CheckedChanged);
             // 
             // ini
             // 
@@ -1400,9 +1400,9 @@ namespace Ixritra.Segy.GX.Export
                     segyGDB.Dispose();
                 }
                 DeleteVVsAndVA();
-                if (m_IndexGBD != null)
+                if (m_IndexGDB != null)
                 {
-                    m_IndexGBD.Dispose();
+                    m_IndexGDB.Dispose();
                 }
                 if (gxNet != null)
                 {
@@ -1417,7 +1417,7 @@ namespace Ixritra.Segy.GX.Export
             DateTime startProcess = DateTime.Now;
             gxNet.Dispose();
             gxNet = new Ixritra.Desktop.GXNetX.CGX_NET("SEGY_3D", "Export", 0, 0, 0);
-            m_IndexGBD = GeoEngine.Core.GXNetX.CDB.OpenReadOnly(gxNet, IndexGDBFileName, "SUPER", "");
+            m_IndexGDB = GeoEngine.Core.GXNetX.CDB.OpenReadOnly(gxNet, IndexGDBFileName, "SUPER", "");
 
             Create3DSegyGDB(Lines, MaxCols);
 
@@ -1470,53 +1470,53 @@ namespace Ixritra.Segy.GX.Export
                 YVV.MakeMemBased();
 
                 int MaskChannel = 0;
-                int PosHightChannel = 0;
+                int PosHighChannel = 0;
                 int PosLowChannel = 0;
                 int XChannel = 0;
                 int YChannel = 0;
 
-                if (m_IndexGBD.iExistChan(MaskChannelName) == 1)
+                if (m_IndexGDB.iExistChan(MaskChannelName) == 1)
                 {
-                    MaskChannel = m_IndexGBD.FindChan(MaskChannelName);
+                    MaskChannel = m_IndexGDB.FindChan(MaskChannelName);
                 }
-                if (m_IndexGBD.iExistChan("PosHigh") == 1)
+                if (m_IndexGDB.iExistChan("PosHigh") == 1)
                 {
-                    PosHightChannel = m_IndexGBD.FindChan("PosHigh");
+                    PosHighChannel = m_IndexGDB.FindChan("PosHigh");
                 }
-                if (m_IndexGBD.iExistChan("PosLow") == 1)
+                if (m_IndexGDB.iExistChan("PosLow") == 1)
                 {
-                    PosLowChannel = m_IndexGBD.FindChan("PosLow");
+                    PosLowChannel = m_IndexGDB.FindChan("PosLow");
                 }
-                if (m_IndexGBD.iExistChan("X") == 1)
+                if (m_IndexGDB.iExistChan("X") == 1)
                 {
-                    XChannel = m_IndexGBD.FindChan("X");
+                    XChannel = m_IndexGDB.FindChan("X");
                 }
-                if (m_IndexGBD.iExistChan("Y") == 1)
+                if (m_IndexGDB.iExistChan("Y") == 1)
                 {
-                    YChannel = m_IndexGBD.FindChan("Y");
+                    YChannel = m_IndexGDB.FindChan("Y");
                 }
 
 
-                int lineSymbol = m_IndexGBD.FindSymb(LineSymbol, 1);
-                m_IndexGBD.LockSymb(lineSymbol, 0, -1);
-                m_IndexGBD.LockSymb(MaskChannel, 0, -1);
-                m_IndexGBD.LockSymb(PosHightChannel, 0, -1);
-                m_IndexGBD.LockSymb(PosLowChannel, 0, -1);
-                m_IndexGBD.LockSymb(XChannel, 0, -1);
-                m_IndexGBD.LockSymb(YChannel, 0, -1);
+                int lineSymbol = m_IndexGDB.FindSymb(LineSymbol, 1);
+                m_IndexGDB.LockSymb(lineSymbol, 0, -1);
+                m_IndexGDB.LockSymb(MaskChannel, 0, -1);
+                m_IndexGDB.LockSymb(PosHighChannel, 0, -1);
+                m_IndexGDB.LockSymb(PosLowChannel, 0, -1);
+                m_IndexGDB.LockSymb(XChannel, 0, -1);
+                m_IndexGDB.LockSymb(YChannel, 0, -1);
 
-                m_IndexGBD.GetChanVV(lineSymbol, MaskChannel, MaskVV);
-                m_IndexGBD.GetChanVV(lineSymbol, PosHightChannel, PosHighVV);
-                m_IndexGBD.GetChanVV(lineSymbol, PosLowChannel, PosLowVV);
-                m_IndexGBD.GetChanVV(lineSymbol, XChannel, XVV);
-                m_IndexGBD.GetChanVV(lineSymbol, YChannel, YVV);
+                m_IndexGDB.GetChanVV(lineSymbol, MaskChannel, MaskVV);
+                m_IndexGDB.GetChanVV(lineSymbol, PosHighChannel, PosHighVV);
+                m_IndexGDB.GetChanVV(lineSymbol, PosLowChannel, PosLowVV);
+                m_IndexGDB.GetChanVV(lineSymbol, XChannel, XVV);
+                m_IndexGDB.GetChanVV(lineSymbol, YChannel, YVV);
 
-                m_IndexGBD.UnLockSymb(YChannel);
-                m_IndexGBD.UnLockSymb(XChannel);
-                m_IndexGBD.UnLockSymb(PosLowChannel);
-                m_IndexGBD.UnLockSymb(PosHightChannel);
-                m_IndexGBD.UnLockSymb(MaskChannel);
-                m_IndexGBD.UnLockSymb(lineSymbol);
+                m_IndexGDB.UnLockSymb(YChannel);
+                m_IndexGDB.UnLockSymb(XChannel);
+                m_IndexGDB.UnLockSymb(PosLowChannel);
+                m_IndexGDB.UnLockSymb(PosHighChannel);
+                m_IndexGDB.UnLockSymb(MaskChannel);
+                m_IndexGDB.UnLockSymb(lineSymbol);
 
                 int CrossLines = PosHighVV.iLength();
 
@@ -1623,7 +1623,7 @@ namespace Ixritra.Segy.GX.Export
         {
             // 3D inlines are split with the same size cap as 2D lines, and each part gets the name
             // line_s.
-            InlineSplits = GetGBDLinesRequried(MaxCols);
+            InlineSplits = GetGDBLinesRequried(MaxCols);
             GeoEngine.Core.GXNetX.CDB.CreateComp(gxNet,
                 /* file name */             gdbFileName,
 
@@ -1665,7 +1665,7 @@ namespace Ixritra.Segy.GX.Export
 
 
             }
-            CreateGBBChannels();
+            CreateGDBChannels();
         }
         #endregion
 

@@ -84,11 +84,11 @@ namespace Ixritra.Segy.GX.Export
         /// whose name after the first character parses as an integer. Each symbol is locked before
         /// its type is read and unlocked afterwards, whether or not it is kept.
         /// </summary>
-        public List<string> CreateLineList(CDB IndexGBD)
+        public List<string> CreateLineList(CDB IndexGDB)
         {
             using (CLST symbolList = CLST.Create(128))
             {
-                IndexGBD.SymbLST(symbolList, (int)eDB_TYPE.LINE);
+                IndexGDB.SymbLST(symbolList, (int)eDB_TYPE.LINE);
                 int symbCount = symbolList.iSize();
                 string name = "";
                 int symbHandle = 0;
@@ -96,15 +96,15 @@ namespace Ixritra.Segy.GX.Export
                 for (var i = 0; i < symbCount; i++)
                 {
                     symbolList.GtSymbItem(i, ref name, ref symbHandle);
-                    IndexGBD.LockSymb(symbHandle, (int)eDB_LOCK.READWRITE, -1);
-                    if (IndexGBD.iLineType(symbHandle) == (int)eLINE_TYPE.NORMAL)
+                    IndexGDB.LockSymb(symbHandle, (int)eDB_LOCK.READWRITE, -1);
+                    if (IndexGDB.iLineType(symbHandle) == (int)eLINE_TYPE.NORMAL)
                     {
                         int line;
                         if (Int32.TryParse(name.Substring(1), out line))
                             symbNames.Add(name);
                     }
 
-                    IndexGBD.UnLockSymb(symbHandle);
+                    IndexGDB.UnLockSymb(symbHandle);
                 }
 
                 return symbNames;
@@ -118,16 +118,16 @@ namespace Ixritra.Segy.GX.Export
         /// result stays Int32.MinValue. Without windowing, the start is 0 and the end is the
         /// longest channel length.
         /// </summary>
-        public int GetMaxColumnIndex(CDB IndexGBD, List<string> Lines, int CrossLineWindowingSkip, ref int startIndexCrossline, ref int endIndexCrossline)
+        public int GetMaxColumnIndex(CDB IndexGDB, List<string> Lines, int CrossLineWindowingSkip, ref int startIndexCrossline, ref int endIndexCrossline)
         {
             int chanH = 0;
             int maxLength = Int32.MinValue;
 
-            if (IndexGBD.iExistChan("CrossLine") == (int)GS.True)
-                chanH = IndexGBD.FindChan("CrossLine");
+            if (IndexGDB.iExistChan("CrossLine") == (int)GS.True)
+                chanH = IndexGDB.FindChan("CrossLine");
 
             CVV xlineVV = CVV.CreateExt((int)eVVTYPE.LONG, 0);
-            IndexGBD.LockSymb(chanH, (int)eDB_LOCK.READONLY, -1);
+            IndexGDB.LockSymb(chanH, (int)eDB_LOCK.READONLY, -1);
 
             if (CSYS.iExistInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == (int)GS.True &&
                 CSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == (int)GS.True)
@@ -137,9 +137,9 @@ namespace Ixritra.Segy.GX.Export
 
                 foreach (string line in Lines)
                 {
-                    int lineH = IndexGBD.FindSymb(line, (int)eDB_TYPE.LINE);
+                    int lineH = IndexGDB.FindSymb(line, (int)eDB_TYPE.LINE);
 
-                    IndexGBD.GetChanVV(lineH, chanH, xlineVV);
+                    IndexGDB.GetChanVV(lineH, chanH, xlineVV);
 
                     int found = 1;
                     int index = -1;
@@ -171,9 +171,9 @@ namespace Ixritra.Segy.GX.Export
             {
                 foreach (string line in Lines)
                 {
-                    int lineH = IndexGBD.FindSymb(line, (int)eDB_TYPE.LINE);
+                    int lineH = IndexGDB.FindSymb(line, (int)eDB_TYPE.LINE);
 
-                    int length = IndexGBD.iGetLength(lineH, chanH);
+                    int length = IndexGDB.iGetLength(lineH, chanH);
                     if (length > maxLength)
                         maxLength = length;
                 }
@@ -183,7 +183,7 @@ namespace Ixritra.Segy.GX.Export
                 endIndexCrossline = maxLength;
             }
 
-            IndexGBD.UnLockSymb(chanH);
+            IndexGDB.UnLockSymb(chanH);
             xlineVV.Dispose();
             return maxLength;
         }

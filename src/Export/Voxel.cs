@@ -43,7 +43,7 @@ namespace Ixritra.Segy.GX.Export
         private bool UserCancledProcess;
         private string IndexGDBFileName;
         private string MaskChannelName;
-        private DB m_IndexGBD;
+        private DB m_IndexGDB;
 
         private int startIndexCrossline;
         private int endIndexCrossline;
@@ -182,22 +182,22 @@ namespace Ixritra.Segy.GX.Export
 
                 // The index database is opened here only to build the line list and the column
                 // range, then released before the dialog shows.
-                GeoEngine.Core.GXNet.CDB indexGBD = GeoEngine.Core.GXNet.CDB.OpenReadOnly(this.IndexGDBFileName, "SUPER", "");
+                GeoEngine.Core.GXNet.CDB indexGDB = GeoEngine.Core.GXNet.CDB.OpenReadOnly(this.IndexGDBFileName, "SUPER", "");
                 {
                     segy3DExport_helper.SegyReader = this.SegyReader;
-                    Lines = segy3DExport_helper.CreateLineList(indexGBD);
+                    Lines = segy3DExport_helper.CreateLineList(indexGDB);
                     // Inline windowing is applied before the column count is taken, so MaxCols and
                     // the crossline range describe the windowed lines.
                     segy3DExport_helper.ApplyInlineWindowing(ref Lines);
 
-                    MaxCols = segy3DExport_helper.GetMaxColumnIndex(indexGBD, Lines, CrossLineWindowingSkip, ref startIndexCrossline, ref endIndexCrossline);
+                    MaxCols = segy3DExport_helper.GetMaxColumnIndex(indexGDB, Lines, CrossLineWindowingSkip, ref startIndexCrossline, ref endIndexCrossline);
                 }
                 // Inclusive sample window reduced by the decimation factor, using integer
                 // division. For example, a window of 100..1099 with factor 2 gives 1 + 999 / 2 =
                 // 500 samples per trace. The free-space check needs it before the dialog shows.
                 windowedSamplesPerTrace = (1 + (SegyReader.Traces.Samples.WindowingEnd - SegyReader.Traces.Samples.WindowingStart) / SegyReader.Traces.Samples.DecimationFactor);
-                indexGBD.Dispose();
-                indexGBD = null;
+                indexGDB.Dispose();
+                indexGDB = null;
 
                 // In non-interactive runs no dialog is shown, and the controls are loaded from the
                 // stored settings instead.
@@ -290,7 +290,7 @@ namespace Ixritra.Segy.GX.Export
                 }
 
                 m_gxnet = new CGX_NET("Voxel", "Export", 0, 0, 0);
-                m_IndexGBD = DB.OpenReadOnly(this.m_gxnet, this.IndexGDBFileName, "SUPER", "");
+                m_IndexGDB = DB.OpenReadOnly(this.m_gxnet, this.IndexGDBFileName, "SUPER", "");
 
                 /// create background worker progress
                 this.backgroundWorkerForm = new BackgroundWorkerForm();
@@ -374,8 +374,8 @@ namespace Ixritra.Segy.GX.Export
             }
             finally
             {
-                if (m_IndexGBD != null)
-                    m_IndexGBD.Dispose();
+                if (m_IndexGDB != null)
+                    m_IndexGDB.Dispose();
                 if (segyPG3D != null)
                     segyPG3D.Dispose();
                 if (this.m_gxnet != null)
@@ -497,19 +497,19 @@ namespace Ixritra.Segy.GX.Export
                 int channelIndex_POSHIGH = 0;
                 int channelIndex_POSLOW = 0;
 
-                lock (m_IndexGBD)
+                lock (m_IndexGDB)
                 {
-                    if (m_IndexGBD.iExistChan(MaskChannelName) == 1)
+                    if (m_IndexGDB.iExistChan(MaskChannelName) == 1)
                     {
-                        channelIndex_MASK = m_IndexGBD.FindChan(MaskChannelName);
+                        channelIndex_MASK = m_IndexGDB.FindChan(MaskChannelName);
                     }
-                    if (m_IndexGBD.iExistChan("PosHigh") == 1)
+                    if (m_IndexGDB.iExistChan("PosHigh") == 1)
                     {
-                        channelIndex_POSHIGH = m_IndexGBD.FindChan("PosHigh");
+                        channelIndex_POSHIGH = m_IndexGDB.FindChan("PosHigh");
                     }
-                    if (m_IndexGBD.iExistChan("PosLow") == 1)
+                    if (m_IndexGDB.iExistChan("PosLow") == 1)
                     {
-                        channelIndex_POSLOW = m_IndexGBD.FindChan("PosLow");
+                        channelIndex_POSLOW = m_IndexGDB.FindChan("PosLow");
                     }
                 }
 
@@ -536,24 +536,24 @@ namespace Ixritra.Segy.GX.Export
                         // The index database is read by one thread at a time. Each symbol is
                         // locked before its channel is read and unlocked in reverse order
                         // afterwards.
-                        lock (m_IndexGBD)
+                        lock (m_IndexGDB)
                         {
-                            int lineSymbol = m_IndexGBD.FindSymb(line, 1);
+                            int lineSymbol = m_IndexGDB.FindSymb(line, 1);
 
-                            m_IndexGBD.LockSymb(lineSymbol, 0, -1);
+                            m_IndexGDB.LockSymb(lineSymbol, 0, -1);
 
-                            m_IndexGBD.LockSymb(channelIndex_MASK, 0, -1);
-                            m_IndexGBD.LockSymb(channelIndex_POSHIGH, 0, -1);
-                            m_IndexGBD.LockSymb(channelIndex_POSLOW, 0, -1);
+                            m_IndexGDB.LockSymb(channelIndex_MASK, 0, -1);
+                            m_IndexGDB.LockSymb(channelIndex_POSHIGH, 0, -1);
+                            m_IndexGDB.LockSymb(channelIndex_POSLOW, 0, -1);
 
-                            m_IndexGBD.GetChanVV(lineSymbol, channelIndex_MASK, IvvMask);
-                            m_IndexGBD.GetChanVV(lineSymbol, channelIndex_POSHIGH, IvvPosHigh);
-                            m_IndexGBD.GetChanVV(lineSymbol, channelIndex_POSLOW, IvvPosLow);
+                            m_IndexGDB.GetChanVV(lineSymbol, channelIndex_MASK, IvvMask);
+                            m_IndexGDB.GetChanVV(lineSymbol, channelIndex_POSHIGH, IvvPosHigh);
+                            m_IndexGDB.GetChanVV(lineSymbol, channelIndex_POSLOW, IvvPosLow);
 
-                            m_IndexGBD.UnLockSymb(channelIndex_POSLOW);
-                            m_IndexGBD.UnLockSymb(channelIndex_POSHIGH);
-                            m_IndexGBD.UnLockSymb(channelIndex_MASK);
-                            m_IndexGBD.UnLockSymb(lineSymbol);
+                            m_IndexGDB.UnLockSymb(channelIndex_POSLOW);
+                            m_IndexGDB.UnLockSymb(channelIndex_POSHIGH);
+                            m_IndexGDB.UnLockSymb(channelIndex_MASK);
+                            m_IndexGDB.UnLockSymb(lineSymbol);
                         }
 
                         int length = IvvPosHigh.iLength();

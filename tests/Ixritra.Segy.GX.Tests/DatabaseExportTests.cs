@@ -109,8 +109,8 @@ namespace Ixritra.Segy.GX.Tests
             IxritraDB export = new IxritraDB { SegyReader = reader };
 
             // 1024 four-byte samples a trace: 65536 traces fill the 16384 * 16384 byte cap.
-            Assert.Equal(1, export.GetGBDLinesRequried(65535));
-            Assert.Equal(2, export.GetGBDLinesRequried(65536));
+            Assert.Equal(1, export.GetGDBLinesRequried(65535));
+            Assert.Equal(2, export.GetGDBLinesRequried(65536));
         }
 
         [Fact]
