@@ -19,6 +19,11 @@ using Ixritra.Segy.Utilities;
 using Ixritra.Segy.Utilities.OMParallel;
 
 using GSYS = GeoEngine.Core.GXNet.CSYS;
+using GS = GeoEngine.Core.GXNet.GS;
+using eDB_TYPE = GeoEngine.Core.GXNet.eDB_TYPE;
+using eDB_LOCK = GeoEngine.Core.GXNet.eDB_LOCK;
+using eLINE_TYPE = GeoEngine.Core.GXNet.eLINE_TYPE;
+using eVVTYPE = GeoEngine.Core.GXNet.eVVTYPE;
 using FloatVector = GeoEngine.Core.GXNet.FloatVector;
 using IntVector = GeoEngine.Core.GXNet.IntVector;
 using DoubleVector = GeoEngine.Core.GXNet.DoubleVector;
@@ -145,9 +150,9 @@ namespace Ixritra.Segy.GX.Export
 
             for (int i = 1; i <= lines; ++i)
             {
-                int sym = segyGDB.CreateSymbEx("L" + i.ToString(), 1, 0, 100, 1);
-                segyGDB.LockSymb(sym, 1, 0);
-                segyGDB.SetLineType(sym, 0); // set the line type to be normal with time
+                int sym = segyGDB.CreateSymbEx("L" + i.ToString(), (int)eDB_TYPE.LINE, 0, 100, 1);
+                segyGDB.LockSymb(sym, (int)eDB_LOCK.READWRITE, 0);
+                segyGDB.SetLineType(sym, (int)eLINE_TYPE.NORMAL); // set the line type to be normal with time
                 segyGDB.UnLockSymb(sym);
             }
             CreateGDBChannels();
@@ -216,8 +221,8 @@ namespace Ixritra.Segy.GX.Export
                         // The next line starts right after this line's last trace, so lines cover
                         // consecutive trace ranges.
                         startTrace = wa.endTrace + 1;
-                        int lineSymbol = segyGDB.FindSymb("L" + i.ToString(), 1);
-                        segyGDB.LockSymb(lineSymbol, 1, -1);
+                        int lineSymbol = segyGDB.FindSymb("L" + i.ToString(), (int)eDB_TYPE.LINE);
+                        segyGDB.LockSymb(lineSymbol, (int)eDB_LOCK.READWRITE, -1);
                         WriteChannelData(lineSymbol);
                         segyGDB.UnLockSymb(lineSymbol);
                     }
@@ -509,7 +514,7 @@ namespace Ixritra.Segy.GX.Export
                     handle.Run(TracePositionInFile3D, null, taskPart);
                     handle.WaitComplete();
 
-                    int lineSymbol = segyGDB.FindSymb(channel, 1);
+                    int lineSymbol = segyGDB.FindSymb(channel, (int)eDB_TYPE.LINE);
                     WriteChannelData(lineSymbol);
                 }
                 label++;
@@ -771,7 +776,7 @@ namespace Ixritra.Segy.GX.Export
 
                 int TraceHeaderFieldSymbol = segyGDB.FindSymb(TraceHeaderField, 2);
 
-                segyGDB.LockSymb(TraceHeaderFieldSymbol, 1, -1);
+                segyGDB.LockSymb(TraceHeaderFieldSymbol, (int)eDB_LOCK.READWRITE, -1);
                 switch (TraceHeaderField)
                 {
                     case "Samples":
@@ -1205,7 +1210,7 @@ namespace Ixritra.Segy.GX.Export
                     MaskChannelName = "";
                     GSYS.GtString("SEGY_USER_CONFIG", "INDEX_GDB_MASK_CHANNEL_STRING", ref MaskChannelName);
                     CrossLineWindowingSkip = 1;
-                    if (GSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == 1)
+                    if (GSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == (int)GS.True)
                     {
                         CrossLineWindowingSkip = GSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_CROSSLINE_WINDOW_SKIP_INT");
                         if (CrossLineWindowingSkip <= 0)
@@ -1458,11 +1463,11 @@ namespace Ixritra.Segy.GX.Export
 
             try
             {
-                PosHighVV = CVV.CreateExt(gxNet, 3, 0);
+                PosHighVV = CVV.CreateExt(gxNet, (int)eVVTYPE.LONG, 0);
                 PosHighVV.MakeMemBased();
-                PosLowVV = CVV.CreateExt(gxNet, 3, 0);
+                PosLowVV = CVV.CreateExt(gxNet, (int)eVVTYPE.LONG, 0);
                 PosLowVV.MakeMemBased();
-                MaskVV = CVV.CreateExt(gxNet, 3, 0);
+                MaskVV = CVV.CreateExt(gxNet, (int)eVVTYPE.LONG, 0);
                 MaskVV.MakeMemBased();
                 XVV = CVV.CreateExt(gxNet, 5, 0);
                 XVV.MakeMemBased();
@@ -1475,35 +1480,35 @@ namespace Ixritra.Segy.GX.Export
                 int XChannel = 0;
                 int YChannel = 0;
 
-                if (m_IndexGDB.iExistChan(MaskChannelName) == 1)
+                if (m_IndexGDB.iExistChan(MaskChannelName) == (int)GS.True)
                 {
                     MaskChannel = m_IndexGDB.FindChan(MaskChannelName);
                 }
-                if (m_IndexGDB.iExistChan("PosHigh") == 1)
+                if (m_IndexGDB.iExistChan("PosHigh") == (int)GS.True)
                 {
                     PosHighChannel = m_IndexGDB.FindChan("PosHigh");
                 }
-                if (m_IndexGDB.iExistChan("PosLow") == 1)
+                if (m_IndexGDB.iExistChan("PosLow") == (int)GS.True)
                 {
                     PosLowChannel = m_IndexGDB.FindChan("PosLow");
                 }
-                if (m_IndexGDB.iExistChan("X") == 1)
+                if (m_IndexGDB.iExistChan("X") == (int)GS.True)
                 {
                     XChannel = m_IndexGDB.FindChan("X");
                 }
-                if (m_IndexGDB.iExistChan("Y") == 1)
+                if (m_IndexGDB.iExistChan("Y") == (int)GS.True)
                 {
                     YChannel = m_IndexGDB.FindChan("Y");
                 }
 
 
-                int lineSymbol = m_IndexGDB.FindSymb(LineSymbol, 1);
-                m_IndexGDB.LockSymb(lineSymbol, 0, -1);
-                m_IndexGDB.LockSymb(MaskChannel, 0, -1);
-                m_IndexGDB.LockSymb(PosHighChannel, 0, -1);
-                m_IndexGDB.LockSymb(PosLowChannel, 0, -1);
-                m_IndexGDB.LockSymb(XChannel, 0, -1);
-                m_IndexGDB.LockSymb(YChannel, 0, -1);
+                int lineSymbol = m_IndexGDB.FindSymb(LineSymbol, (int)eDB_TYPE.LINE);
+                m_IndexGDB.LockSymb(lineSymbol, (int)eDB_LOCK.READONLY, -1);
+                m_IndexGDB.LockSymb(MaskChannel, (int)eDB_LOCK.READONLY, -1);
+                m_IndexGDB.LockSymb(PosHighChannel, (int)eDB_LOCK.READONLY, -1);
+                m_IndexGDB.LockSymb(PosLowChannel, (int)eDB_LOCK.READONLY, -1);
+                m_IndexGDB.LockSymb(XChannel, (int)eDB_LOCK.READONLY, -1);
+                m_IndexGDB.LockSymb(YChannel, (int)eDB_LOCK.READONLY, -1);
 
                 m_IndexGDB.GetChanVV(lineSymbol, MaskChannel, MaskVV);
                 m_IndexGDB.GetChanVV(lineSymbol, PosHighChannel, PosHighVV);
@@ -1649,17 +1654,17 @@ namespace Ixritra.Segy.GX.Export
                     for (int s = 0; s < InlineSplits; s++)
                     {
                         string SplitedLineName = string.Format("{0}_{1}", Lines[i], s);
-                        int sym = segyGDB.CreateSymbEx(SplitedLineName, 1, 0, 100, 1);
-                        segyGDB.LockSymb(sym, 1, 0);
-                        segyGDB.SetLineType(sym, 0); // set the line type to be normal with time
+                        int sym = segyGDB.CreateSymbEx(SplitedLineName, (int)eDB_TYPE.LINE, 0, 100, 1);
+                        segyGDB.LockSymb(sym, (int)eDB_LOCK.READWRITE, 0);
+                        segyGDB.SetLineType(sym, (int)eLINE_TYPE.NORMAL); // set the line type to be normal with time
                         segyGDB.UnLockSymb(sym);
                     }
                 }
                 else
                 {
-                    int sym = segyGDB.CreateSymbEx(Lines[i], 1, 0, 100, 1);
-                    segyGDB.LockSymb(sym, 1, 0);
-                    segyGDB.SetLineType(sym, 0); // set the line type to be normal with time
+                    int sym = segyGDB.CreateSymbEx(Lines[i], (int)eDB_TYPE.LINE, 0, 100, 1);
+                    segyGDB.LockSymb(sym, (int)eDB_LOCK.READWRITE, 0);
+                    segyGDB.SetLineType(sym, (int)eLINE_TYPE.NORMAL); // set the line type to be normal with time
                     segyGDB.UnLockSymb(sym);
                 }
 

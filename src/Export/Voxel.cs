@@ -168,8 +168,8 @@ namespace Ixritra.Segy.GX.Export
                 CSYS.GtString("SEGY_USER_CONFIG", "INDEX_GDB_MASK_CHANNEL_STRING", ref MaskChannelName);
 
                 this.CrossLineWindowingSkip = 1;
-                if (CSYS.iExistInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == 1 &&
-                    CSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == 1)
+                if (CSYS.iExistInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == (int)GS.True &&
+                    CSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == (int)GS.True)
                 {
                     this.CrossLineWindowingSkip = CSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_CROSSLINE_WINDOW_SKIP_INT");
                     // A zero or negative skip is reset to 1. Otherwise the crossline loop would
@@ -323,8 +323,8 @@ namespace Ixritra.Segy.GX.Export
                     int inlineSkip = CSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_INLINE_WINDOW_SKIP_INT");
                     double inline_interval = CSYS.rGetReal("SEGY_USER_CONFIG", "VOXEL_INLINE_SAMPLE_INTERVAL_DOUBLE");
                     double crossline_interval = CSYS.rGetReal("SEGY_USER_CONFIG", "VOXEL_CROSSLINE_SAMPLE_INTERVAL_DOUBLE");
-                    if (CSYS.iExistInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == 1 &&
-                             CSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == 1)
+                    if (CSYS.iExistInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == (int)GS.True &&
+                             CSYS.iGetInt("SEGY_USER_SELECTION", "SEGY_3D_WINDOWING_ENABLED_INT") == (int)GS.True)
                     {
                         // With windowing on, each kept line or column stands for skip-many source
                         // ones, so the cell size grows by the same factor.
@@ -467,13 +467,13 @@ namespace Ixritra.Segy.GX.Export
                 // VV creation through the shared GX context is serialized across worker threads.
                 lock (m_gxnet)
                 {
-                    IvvMask = IVV.CreateExt(m_gxnet, 3, 0);
+                    IvvMask = IVV.CreateExt(m_gxnet, (int)eVVTYPE.LONG, 0);
                     IvvMask.MakeMemBased();
 
-                    IvvPosHigh = IVV.CreateExt(m_gxnet, 3, 0);
+                    IvvPosHigh = IVV.CreateExt(m_gxnet, (int)eVVTYPE.LONG, 0);
                     IvvPosHigh.MakeMemBased();
 
-                    IvvPosLow = IVV.CreateExt(m_gxnet, 3, 0);
+                    IvvPosLow = IVV.CreateExt(m_gxnet, (int)eVVTYPE.LONG, 0);
                     IvvPosLow.MakeMemBased();
 
                     // significance of iSample
@@ -499,15 +499,15 @@ namespace Ixritra.Segy.GX.Export
 
                 lock (m_IndexGDB)
                 {
-                    if (m_IndexGDB.iExistChan(MaskChannelName) == 1)
+                    if (m_IndexGDB.iExistChan(MaskChannelName) == (int)GS.True)
                     {
                         channelIndex_MASK = m_IndexGDB.FindChan(MaskChannelName);
                     }
-                    if (m_IndexGDB.iExistChan("PosHigh") == 1)
+                    if (m_IndexGDB.iExistChan("PosHigh") == (int)GS.True)
                     {
                         channelIndex_POSHIGH = m_IndexGDB.FindChan("PosHigh");
                     }
-                    if (m_IndexGDB.iExistChan("PosLow") == 1)
+                    if (m_IndexGDB.iExistChan("PosLow") == (int)GS.True)
                     {
                         channelIndex_POSLOW = m_IndexGDB.FindChan("PosLow");
                     }
@@ -538,13 +538,13 @@ namespace Ixritra.Segy.GX.Export
                         // afterwards.
                         lock (m_IndexGDB)
                         {
-                            int lineSymbol = m_IndexGDB.FindSymb(line, 1);
+                            int lineSymbol = m_IndexGDB.FindSymb(line, (int)eDB_TYPE.LINE);
 
-                            m_IndexGDB.LockSymb(lineSymbol, 0, -1);
+                            m_IndexGDB.LockSymb(lineSymbol, (int)eDB_LOCK.READONLY, -1);
 
-                            m_IndexGDB.LockSymb(channelIndex_MASK, 0, -1);
-                            m_IndexGDB.LockSymb(channelIndex_POSHIGH, 0, -1);
-                            m_IndexGDB.LockSymb(channelIndex_POSLOW, 0, -1);
+                            m_IndexGDB.LockSymb(channelIndex_MASK, (int)eDB_LOCK.READONLY, -1);
+                            m_IndexGDB.LockSymb(channelIndex_POSHIGH, (int)eDB_LOCK.READONLY, -1);
+                            m_IndexGDB.LockSymb(channelIndex_POSLOW, (int)eDB_LOCK.READONLY, -1);
 
                             m_IndexGDB.GetChanVV(lineSymbol, channelIndex_MASK, IvvMask);
                             m_IndexGDB.GetChanVV(lineSymbol, channelIndex_POSHIGH, IvvPosHigh);
