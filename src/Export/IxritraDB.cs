@@ -504,7 +504,7 @@ namespace Ixritra.Segy.GX.Export
                     startIndexCrossline = startCrossline + s * partSpan;
                     endIndexCrossline = Math.Min(endCrossline, startIndexCrossline + partSpan);
                     ReadInlineTraces(Line);
-                    string channel = InlineSplits > 1 ? string.Format("{0}_{1}", Line, s) : Line;
+                    string lineName = InlineSplits > 1 ? string.Format("{0}_{1}", Line, s) : Line;
                     WorkDone = 0;
 
                     // One processor is left free for the UI thread, with at least one worker.
@@ -514,7 +514,7 @@ namespace Ixritra.Segy.GX.Export
                     handle.Run(TracePositionInFile3D, null, taskPart);
                     handle.WaitComplete();
 
-                    int lineSymbol = segyGDB.FindSymb(channel, (int)eDB_TYPE.LINE);
+                    int lineSymbol = segyGDB.FindSymb(lineName, (int)eDB_TYPE.LINE);
                     WriteChannelData(lineSymbol);
                 }
                 label++;
@@ -1446,7 +1446,7 @@ namespace Ixritra.Segy.GX.Export
             UserCancledProcess |= backgroundWorker.CancellationPending;
         }
 
-        public void ReadInlineTraces(string LineSymbol)
+        public void ReadInlineTraces(string LineName)
         {
             CVV MaskVV = null;
             CVV PosHighVV = null;
@@ -1502,7 +1502,7 @@ namespace Ixritra.Segy.GX.Export
                 }
 
 
-                int lineSymbol = m_IndexGDB.FindSymb(LineSymbol, (int)eDB_TYPE.LINE);
+                int lineSymbol = m_IndexGDB.FindSymb(LineName, (int)eDB_TYPE.LINE);
                 m_IndexGDB.LockSymb(lineSymbol, (int)eDB_LOCK.READONLY, -1);
                 m_IndexGDB.LockSymb(MaskChannel, (int)eDB_LOCK.READONLY, -1);
                 m_IndexGDB.LockSymb(PosHighChannel, (int)eDB_LOCK.READONLY, -1);
@@ -1556,7 +1556,7 @@ namespace Ixritra.Segy.GX.Export
                 {
                     if (insertionPoint >= sizeSparcedArray)
                     {
-                        Trace.TraceInformation("ReadInlineTraces:Lines:{0}: {1}>={2}", LineSymbol, lenCol, CrossLines);
+                        Trace.TraceInformation("ReadInlineTraces:Lines:{0}: {1}>={2}", LineName, lenCol, CrossLines);
                         //break while loop
                         break;
                     }
